@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Calranex.Integration.Common;
+using Calranex.Integration.Types;
 using Microsoft.ConfigurationManagement.ManagementProvider;
 using Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine;
 
@@ -63,9 +64,7 @@ namespace Calranex.Integration.ConfigurationManager
                 IResultObject record = FindInstance(CIMCClass, "ResourceId", propertyList["ResourceId"]);
                 if (record == null)
                     return false;
-                foreach (KeyValuePair<string, string> property in propertyList)
-                    record[property.Key].StringValue = property.Value;
-                record.Put();
+                Save(record, propertyList);
                 return true;
             }
             catch (Exception exception)
@@ -73,6 +72,57 @@ namespace Calranex.Integration.ConfigurationManager
                 CIMCApplicationLogger.Instance.LogError("Exception while updating the CIMC record", exception);
                 return false;
             }
+        }
+
+        static void Save(IResultObject record, Dictionary<string, string> propertyList)
+        {
+            foreach (KeyValuePair<string, string> property in propertyList)
+                record[property.Key].StringValue = property.Value;
+            record.Put();
+        }
+
+        string SiteCode
+        {
+            get { return connection.NamedValueDictionary["ConnectedSiteCode"].ToString(); }
+        }
+
+        #endregion
+
+        #region Server import
+
+        /// <summary>
+        /// Makes the server a device of the site through the provider's machine import and stores its
+        /// controller record, the password encrypted with the site code. Returns the error, or empty.
+        /// </summary>
+        public string ImportCalranexServer(CalranexUCSServerInformation server)
+        {
+            IResultObject import = connection.ExecuteMethod("SMS_Site", "ImportMachineEntry", new Dictionary<string, object>
+            {
+                { "NetbiosName", server.SerialTag },
+                { "SMBIOSGUID", server.HostUUID },
+                { "MACAddress", server.HostMACAddress },
+                { "OverwriteExistingRecord", true }
+            });
+            if (import["ReturnValue"].IntegerValue != 0)
+                return "Configuration Manager refused the import of the server";
+
+            IResultObject record = FindInstance(CIMCClass, "SerialNumber", server.SerialTag) ?? connection.CreateInstance(CIMCClass);
+            Save(record, new Dictionary<string, string>
+            {
+                { "ResourceId", import["ResourceID"].StringValue },
+                { "Name", server.SerialTag },
+                { "SerialNumber", server.SerialTag },
+                { "IPAddress", server.CIMCInformation.IPAddress },
+                { "IPSubnets", server.CIMCInformation.SubnetMask },
+                { "MACAddress", server.CIMCInformation.MACAddress },
+                { "Description", server.Description },
+                { "Model", server.Model },
+                { "UserName", server.Credentials.UserName },
+                { "Password", Utilities.Encrypt(server.Credentials.Password, SiteCode) },
+                { "IsSecure", server.Credentials.IsSecure.ToString() },
+                { "Port", server.Credentials.Port }
+            });
+            return string.Empty;
         }
 
         #endregion

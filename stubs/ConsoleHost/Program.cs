@@ -14,7 +14,7 @@ static class Program
     {
         if (args.Length < 2)
         {
-            Console.Error.WriteLine("usage: ConsoleHost <site file> CIMCPropertyPage <device ResourceId>");
+            Console.Error.WriteLine("usage: ConsoleHost <site file> CIMCPropertyPage <device ResourceId> | ImportServers");
             return 2;
         }
         WqlConnectionManager connection = new WqlConnectionManager();
@@ -38,9 +38,21 @@ static class Program
                 sheet.Controls.Add(page);
                 Application.Run(sheet);
                 return 0;
+            case "ImportServers":
+                return OpenImportServers(pageData);
             default:
                 Console.Error.WriteLine("unknown extension " + args[1]);
                 return 2;
         }
+    }
+
+    // One method a dialog: a dialog that hosts WPF fails when its method is compiled, not the host.
+    static int OpenImportServers(SmsPageData pageData) => ShowDialog(new Calranex.Integration.ImportServers.ImportServers(), pageData);
+
+    static int ShowDialog(SmsCustomDialog dialog, SmsPageData pageData)
+    {
+        dialog.Initialize(dialog.GetType().Assembly, new SmsFormData(), pageData);
+        dialog.ShowDialog();
+        return 0;
     }
 }

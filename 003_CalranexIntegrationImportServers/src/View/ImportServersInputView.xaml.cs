@@ -25,5 +25,11 @@ namespace Calranex.Integration.ImportServers.View
             // Commits the typed file name to the bound source when focus leaves.
             UpdateSource(txtBoxFileName);
         }
+
+        private void pwdBoxPassword_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            // A PasswordBox offers no bindable password, so the view model gets it here.
+            ((ViewModel.ImportServersInputViewModel)DataContext).Password = pwdBoxPassword.Password;
+        }
     }
 }
