@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Calranex.Integration.Common;
 using Calranex.Integration.Types;
@@ -123,6 +124,164 @@ namespace Calranex.Integration.ConfigurationManager
                 { "Port", server.Credentials.Port }
             });
             return string.Empty;
+        }
+
+        #endregion
+
+        #region Drivers and boot images
+
+        /// <summary>The boot images of an architecture (9 is x64) and OS version, by package ID and name.</summary>
+        public Dictionary<string, string> GetBootImageListByArchitecture(string architecture, string imageOSVersion)
+        {
+            try
+            {
+                return Instances("SMS_BootImagePackage")
+                    .Where(image => image["Architecture"].StringValue == architecture
+                        && (image["ImageOSVersion"].StringValue ?? string.Empty).StartsWith(imageOSVersion ?? string.Empty, StringComparison.OrdinalIgnoreCase))
+                    .ToDictionary(image => image["PackageID"].StringValue, image => image["Name"].StringValue);
+            }
+            catch (Exception exception)
+            {
+                CIMCApplicationLogger.Instance.LogError("Exception while listing the boot images", exception);
+                return null;
+            }
+        }
+
+        public bool IsDriverPackageAlreadyExists(DriverPackageInformation packageInformation)
+        {
+            return Instances("SMS_DriverPackage").Any(package => package["Name"].StringValue == packageInformation.PackageName
+                && package["Version"].StringValue == packageInformation.Version);
+        }
+
+        /// <summary>A new driver package with its content kept in the package source path; null when it fails.</summary>
+        public IResultObject CreateDriverPackage(DriverPackageInformation packageInformation)
+        {
+            try
+            {
+                IResultObject package = connection.CreateInstance("SMS_DriverPackage");
+                package["Name"].StringValue = packageInformation.PackageName;
+                package["Version"].StringValue = packageInformation.Version;
+                package["Description"].StringValue = packageInformation.Description;
+                package["PkgSourcePath"].StringValue = packageInformation.PackageSourcePath;
+                package["PkgSourceFlag"].IntegerValue = 2;
+                package.Put();
+                return package;
+            }
+            catch (Exception exception)
+            {
+                CIMCApplicationLogger.Instance.LogError("Exception while creating the driver package", exception);
+                return null;
+            }
+        }
+
+        /// <summary>The unique ID of the driver category of that name, made when the site has none.</summary>
+        public string CreateCategory(string categoryName)
+        {
+            try
+            {
+                IResultObject category = FindInstance("SMS_CategoryInstance", "LocalizedCategoryInstanceName", categoryName);
+                if (category == null)
+                {
+                    category = connection.CreateInstance("SMS_CategoryInstance");
+                    category["CategoryTypeName"].StringValue = "DriverCategories";
+                    category["LocalizedCategoryInstanceName"].StringValue = categoryName;
+                    category.Put();
+                }
+                return category["CategoryInstance_UniqueID"].StringValue;
+            }
+            catch (Exception exception)
+            {
+                CIMCApplicationLogger.Instance.LogError("Exception while creating the driver category", exception);
+                return null;
+            }
+        }
+
+        /// <summary>The ID of the console folder of that name, type and parent, made when the site has none.</summary>
+        public string CreateConsoleFolder(string folderName, ContainerItemType objectType, int parentFolderId)
+        {
+            try
+            {
+                IResultObject folder = Instances("SMS_ObjectContainerNode").FirstOrDefault(node => node["Name"].StringValue == folderName
+                    && node["ObjectType"].IntegerValue == (int)objectType && node["ParentContainerNodeID"].IntegerValue == parentFolderId);
+                if (folder == null)
+                {
+                    folder = connection.CreateInstance("SMS_ObjectContainerNode");
+                    folder["Name"].StringValue = folderName;
+                    folder["ObjectType"].IntegerValue = (int)objectType;
+                    folder["ParentContainerNodeID"].IntegerValue = parentFolderId;
+                    folder.Put();
+                }
+                return folder["ContainerNodeID"].StringValue;
+            }
+            catch (Exception exception)
+            {
+                CIMCApplicationLogger.Instance.LogError("Exception while creating the console folder", exception);
+                return null;
+            }
+        }
+
+        /// <summary>Imports the driver of an INF file; the error, if any, comes back in errorMessage.</summary>
+        public IResultObject ImportInfDriver(string driverPath, string infFile, out string errorMessage)
+        {
+            errorMessage = string.Empty;
+            try
+            {
+                IResultObject driver = connection.ExecuteMethod("SMS_Driver", "CreateFromINF",
+                    new Dictionary<string, object> { { "DriverPath", driverPath }, { "INFFile", infFile } })["Driver"].ObjectValue as IResultObject;
+                driver["ContentSourcePath"].StringValue = driverPath;
+                driver["IsEnabled"].BooleanValue = true;
+                driver.Put();
+                return driver;
+            }
+            catch (Exception exception)
+            {
+                errorMessage = "Unable to import the driver " + Path.Combine(driverPath, infFile) + ": " + exception.Message;
+                return null;
+            }
+        }
+
+        public void AddDriversToDriverPackage(IResultObject driverPackage, IResultObject driver)
+        {
+            driverPackage.ExecuteMethod("AddDriverContent", new Dictionary<string, object>
+            {
+                { "ContentIDs", new[] { driver["CI_ID"].IntegerValue } },
+                { "ContentSourcePath", new[] { driver["ContentSourcePath"].StringValue } },
+                { "bRefreshDPs", false }
+            });
+        }
+
+        public void AddItemToFolder(string instanceKey, ContainerItemType objectType, string folderId)
+        {
+            IResultObject item = connection.CreateInstance("SMS_ObjectContainerItem");
+            item["InstanceKey"].StringValue = instanceKey;
+            item["ObjectType"].IntegerValue = (int)objectType;
+            item["ContainerNodeID"].IntegerValue = int.Parse(folderId);
+            item.Put();
+        }
+
+        public void AddDriverToBootImagePackage(IResultObject driver, string bootImageId)
+        {
+            IResultObject bootImage = FindInstance("SMS_BootImagePackage", "PackageID", bootImageId);
+            int driverId = driver["CI_ID"].IntegerValue;
+            if (!bootImage["ReferencedDrivers"].IntegerArrayValue.Contains(driverId))
+            {
+                bootImage["ReferencedDrivers"].IntegerArrayValue = bootImage["ReferencedDrivers"].IntegerArrayValue.Concat(new[] { driverId }).ToArray();
+                bootImage.Put();
+            }
+        }
+
+        public void AddDriverCategory(IResultObject driver, string categoryId)
+        {
+            if (string.IsNullOrEmpty(categoryId) || driver["CategoryInstance_UniqueIDs"].StringArrayValue.Contains(categoryId))
+                return;
+            driver["CategoryInstance_UniqueIDs"].StringArrayValue = driver["CategoryInstance_UniqueIDs"].StringArrayValue.Concat(new[] { categoryId }).ToArray();
+            driver.Put();
+        }
+
+        /// <summary>Rebuilds a boot image from its source and updates its distribution points.</summary>
+        public void UpdateBootImage(string bootImageId)
+        {
+            FindInstance("SMS_BootImagePackage", "PackageID", bootImageId).ExecuteMethod("RefreshPkgSource", new Dictionary<string, object>());
         }
 
         #endregion

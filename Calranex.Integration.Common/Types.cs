@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Net;
+using System.Xml.Serialization;
 
 namespace Calranex.Integration.Types
 {
@@ -56,5 +59,59 @@ namespace Calranex.Integration.Types
         public string HostUUID { get; set; }
         public CIMCInformation CIMCInformation { get; set; }
         public CIMCCredentials Credentials { get; set; }
+    }
+
+    /// <summary>
+    /// A driver package offered by the software download site.
+    /// </summary>
+    public class CcoImageDetails
+    {
+        public string ImageName { get; set; }
+        public string Version { get; set; }
+        public string Url { get; set; }
+        public string IpUrl { get; set; }
+        public string ChecksumMd5 { get; set; }
+        public string FileDescription { get; set; }
+        public long Size { get; set; }
+        public ICredentials Credentials { get; set; }
+        public IWebProxy Proxy { get; set; }
+
+        public override string ToString()
+        {
+            return ImageName;
+        }
+    }
+
+    /// <summary>
+    /// A driver zip's DriverPackageInfo.xml: the package it makes.
+    /// </summary>
+    [XmlRoot("DriverPackageInformation")]
+    public class DriverPackageInformation
+    {
+        public string PackageName { get; set; }
+        public string Version { get; set; }
+        public string Description { get; set; }
+
+        /// <summary>Where the driver package's content is kept; set by the wizard, not read from the file.</summary>
+        [XmlIgnore]
+        public string PackageSourcePath { get; set; }
+    }
+
+    /// <summary>
+    /// One INF file of an extracted driver zip, and the boot images it may go to.
+    /// </summary>
+    public class DriverImportInformation
+    {
+        public string DriverName { get; set; }
+        public string DriverPath { get; set; }
+        public List<string> BootImageIDList { get; set; }
+    }
+
+    /// <summary>
+    /// The site's object types of console folders.
+    /// </summary>
+    public enum ContainerItemType
+    {
+        Driver = 25
     }
 }

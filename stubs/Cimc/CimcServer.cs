@@ -7,28 +7,24 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Threading;
 using System.Xml.Linq;
 
 namespace Cimc
 {
-    public class CimcServer : IDisposable
+    public class CimcServer : Stubs.LoopbackServer
     {
-        readonly HttpListener listener = new HttpListener();
         readonly string ipAddress, userName, password;
         readonly Dictionary<string, string> server;
         readonly HashSet<string> sessions = new HashSet<string>();
 
         /// <param name="server">serial, model, description, uuid, mask, mac (the controller's), hostMac</param>
         public CimcServer(string ipAddress, int port, string userName, string password, Dictionary<string, string> server)
+            : base(string.Format("http://{0}:{1}/", ipAddress, port), AuthenticationSchemes.Anonymous)
         {
             this.ipAddress = ipAddress;
             this.userName = userName;
             this.password = password;
             this.server = server;
-            listener.Prefixes.Add(string.Format("http://{0}:{1}/", ipAddress, port));
-            listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
         }
 
         public static void Main(string[] args)
@@ -48,32 +44,9 @@ namespace Cimc
 
         string Data(string key) => server.TryGetValue(key, out string value) ? value : string.Empty;
 
-        void Serve()
+        protected override void Answer(HttpListenerContext context)
         {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                byte[] reply;
-                try
-                {
-                    reply = Encoding.UTF8.GetBytes(Answer(context.Request).ToString(SaveOptions.DisableFormatting));
-                }
-                catch (Exception exception)
-                {
-                    context.Response.StatusCode = 400;
-                    reply = Encoding.UTF8.GetBytes(exception.Message);
-                }
-                context.Response.OutputStream.Write(reply, 0, reply.Length);
-                context.Response.Close();
-            }
+            Write(context.Response, Encoding.UTF8.GetBytes(Answer(context.Request).ToString(SaveOptions.DisableFormatting)));
         }
 
         XElement Answer(HttpListenerRequest request)
@@ -128,11 +101,6 @@ namespace Cimc
         {
             return new XElement(call.Name, new XAttribute("cookie", (string)call.Attribute("cookie") ?? ""), new XAttribute("response", "yes"),
                 new XAttribute("errorCode", code), new XAttribute("errorDescr", description));
-        }
-
-        public void Dispose()
-        {
-            listener.Close();
         }
     }
 }

@@ -44,3 +44,28 @@ namespace Microsoft.ConfigurationManagement.AdminConsole
         }
     }
 }
+
+namespace Microsoft.ConfigurationManagement.AdminConsole.Common
+{
+    public static class SmsFolderBrowserHelper
+    {
+        /// <summary>The folder the user picks, or an empty string when cancelled.</summary>
+        public static string BrowseFolder(System.IntPtr ownerHandle, Control parent, string initialFolder, bool showNewFolderButton)
+        {
+            using (FolderBrowserDialog dialog = new FolderBrowserDialog { SelectedPath = initialFolder ?? string.Empty, ShowNewFolderButton = showNewFolderButton })
+                return dialog.ShowDialog(parent) == DialogResult.OK ? dialog.SelectedPath : string.Empty;
+        }
+    }
+}
+
+namespace Microsoft.ConfigurationManagement.AdminConsole.OsdCommon
+{
+    public static class OsdUtilities
+    {
+        /// <summary>Whether a path is a network path (\\server\share...).</summary>
+        public static bool CheckNetFolderPath(string path)
+        {
+            return path != null && path.StartsWith(@"\\") && path.TrimStart('\\').Contains(@"\");
+        }
+    }
+}

@@ -40,6 +40,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
         public int IntegerValue { get => Convert.ToInt32(ObjectValue, CultureInfo.InvariantCulture); set => ObjectValue = value; }
         public bool BooleanValue { get => ObjectValue != null && Convert.ToBoolean(ObjectValue, CultureInfo.InvariantCulture); set => ObjectValue = value; }
         public string[] StringArrayValue { get => ObjectValue as string[] ?? new string[0]; set => ObjectValue = value; }
+        public int[] IntegerArrayValue { get => ObjectValue as int[] ?? new int[0]; set => ObjectValue = value; }
 
         public virtual void Get() => throw new NotSupportedException();
         public virtual void Put() => throw new NotSupportedException();

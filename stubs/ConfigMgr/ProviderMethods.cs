@@ -2,6 +2,7 @@
 // methods the extensions call.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 namespace Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine
@@ -9,15 +10,25 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine
     static class ProviderMethods
     {
         /// <summary>Keys the provider assigns when an instance of these classes is first saved.</summary>
-        static readonly Dictionary<string, string> generatedKeys = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        static readonly Dictionary<string, Action<WqlConnectionManager, Dictionary<string, object>>> generatedKeys =
+            new Dictionary<string, Action<WqlConnectionManager, Dictionary<string, object>>>(StringComparer.OrdinalIgnoreCase)
         {
-            { "SMS_R_System", "ResourceId" },
+            { "SMS_R_System", (c, p) => p["ResourceId"] = c.NextKey() },
+            { "SMS_DriverPackage", (c, p) => p["PackageID"] = c.NamedValueDictionary["ConnectedSiteCode"] + (c.NextKey() & 0xFFFFF).ToString("X5") },
+            { "SMS_Driver", (c, p) => p["CI_UniqueID"] = "DriverCI_" + (p["CI_ID"] = c.NextKey()) },
+            { "SMS_CategoryInstance", (c, p) => p["CategoryInstance_UniqueID"] = "DriverCategories:" + (p["CategoryInstanceID"] = c.NextKey()) },
+            { "SMS_ObjectContainerNode", (c, p) => p["ContainerNodeID"] = c.NextKey() },
+            { "SMS_ObjectContainerItem", (c, p) => p["MemberID"] = c.NextKey() },
         };
 
         internal static void AssignKeys(WqlConnectionManager connection, string className, Dictionary<string, object> properties)
         {
-            if (generatedKeys.TryGetValue(className, out string key) && !properties.ContainsKey(key))
-                properties[key] = connection.NextKey();
+            if (!generatedKeys.TryGetValue(className, out Action<WqlConnectionManager, Dictionary<string, object>> assign))
+                return;
+            List<KeyValuePair<string, object>> given = properties.ToList();
+            assign(connection, properties);
+            foreach (KeyValuePair<string, object> property in given)
+                properties[property.Key] = property.Value;
         }
 
         internal static IResultObject Run(WqlConnectionManager connection, string className, WqlResultObject instance, string methodName, Dictionary<string, object> parameters)
@@ -26,9 +37,55 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine
             {
                 case "SMS_Site.ImportMachineEntry":
                     return ImportMachineEntry(connection, parameters);
+                case "SMS_Driver.CreateFromINF":
+                    return Output(connection, new Dictionary<string, object> { { "Driver", CreateFromINF(connection, (string)parameters["DriverPath"], (string)parameters["INFFile"]) } });
+                case "SMS_DriverPackage.AddDriverContent":
+                    foreach (int contentId in (int[])parameters["ContentIDs"])
+                    {
+                        IResultObject link = connection.CreateInstance("SMS_PackageToContent");
+                        link["PackageID"].StringValue = instance["PackageID"].StringValue;
+                        link["ContentID"].IntegerValue = contentId;
+                        link.Put();
+                    }
+                    return Output(connection, new Dictionary<string, object>());
+                case "SMS_BootImagePackage.RefreshPkgSource":
+                    instance.Get();
+                    instance["SourceVersion"].IntegerValue = instance["SourceVersion"].IntegerValue + 1;
+                    instance.Put();
+                    return Output(connection, new Dictionary<string, object>());
                 default:
                     throw new NotSupportedException(className + "." + methodName);
             }
+        }
+
+        /// <summary>
+        /// A driver as the provider reads it from an INF file: its class, its provider (a %string%
+        /// resolved from [Strings]) and whether it is boot critical (storage controllers are).
+        /// </summary>
+        static IResultObject CreateFromINF(WqlConnectionManager connection, string driverPath, string infFile)
+        {
+            Dictionary<string, string> values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            string section = null;
+            foreach (string raw in File.ReadAllLines(Path.Combine(driverPath, infFile)))
+            {
+                string line = raw.Split(';')[0].Trim();
+                if (line.StartsWith("[") && line.EndsWith("]"))
+                    section = line.Trim('[', ']');
+                else if (line.Contains("=") && (string.Equals(section, "Version", StringComparison.OrdinalIgnoreCase) || string.Equals(section, "Strings", StringComparison.OrdinalIgnoreCase)))
+                    values[section + "." + line.Split('=')[0].Trim()] = line.Substring(line.IndexOf('=') + 1).Trim().Trim('"');
+            }
+            if (!values.TryGetValue("Version.Class", out string driverClass))
+                throw new InvalidOperationException(infFile + " is not a driver INF file");
+            values.TryGetValue("Version.Provider", out string provider);
+            if (provider != null && provider.StartsWith("%") && values.TryGetValue("Strings." + provider.Trim('%'), out string resolved))
+                provider = resolved;
+            IResultObject driver = connection.CreateInstance("SMS_Driver");
+            driver["DriverINFFile"].StringValue = infFile;
+            driver["DriverClass"].StringValue = driverClass;
+            driver["DriverProvider"].StringValue = provider;
+            driver["DriverBootCritical"].BooleanValue = new[] { "SCSIAdapter", "HDC" }.Contains(driverClass, StringComparer.OrdinalIgnoreCase);
+            driver["LocalizedDisplayName"].StringValue = Path.GetFileNameWithoutExtension(infFile);
+            return driver;
         }
 
         static IResultObject Output(WqlConnectionManager connection, Dictionary<string, object> values)

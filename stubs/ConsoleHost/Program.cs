@@ -14,7 +14,7 @@ static class Program
     {
         if (args.Length < 2)
         {
-            Console.Error.WriteLine("usage: ConsoleHost <site file> CIMCPropertyPage <device ResourceId> | ImportServers");
+            Console.Error.WriteLine("usage: ConsoleHost <site file> CIMCPropertyPage <device ResourceId> | ImportServers | DriverImportWizard");
             return 2;
         }
         WqlConnectionManager connection = new WqlConnectionManager();
@@ -40,6 +40,8 @@ static class Program
                 return 0;
             case "ImportServers":
                 return OpenImportServers(pageData);
+            case "DriverImportWizard":
+                return OpenDriverImportWizard(pageData);
             default:
                 Console.Error.WriteLine("unknown extension " + args[1]);
                 return 2;
@@ -48,6 +50,8 @@ static class Program
 
     // One method a dialog: a dialog that hosts WPF fails when its method is compiled, not the host.
     static int OpenImportServers(SmsPageData pageData) => ShowDialog(new Calranex.Integration.ImportServers.ImportServers(), pageData);
+
+    static int OpenDriverImportWizard(SmsPageData pageData) => ShowDialog(new Calranex.Integration.DriverImportWizard.DriverImportWizard(), pageData);
 
     static int ShowDialog(SmsCustomDialog dialog, SmsPageData pageData)
     {
