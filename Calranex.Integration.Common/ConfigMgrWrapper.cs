@@ -285,5 +285,76 @@ namespace Calranex.Integration.ConfigurationManager
         }
 
         #endregion
+
+        #region Configuration pools
+
+        /// <summary>The integration's class holding the configuration pools.</summary>
+        const string PoolClass = "Calranex_ConfigurationPool";
+
+        public List<CalranexConfigurationPool> GetConfigurationPoolsList()
+        {
+            try
+            {
+                return Instances(PoolClass).Select(pool => new CalranexConfigurationPool
+                {
+                    ID = pool["PoolID"].IntegerValue,
+                    Name = pool["Name"].StringValue,
+                    PoolType = (ConfigurationPoolType)pool["PoolType"].IntegerValue,
+                    PoolData = pool["PoolData"].StringValue,
+                    ExtraData = pool["ExtraData"].StringValue
+                }).OrderBy(pool => pool.ID).ToList();
+            }
+            catch (Exception exception)
+            {
+                CIMCApplicationLogger.Instance.LogError("Exception while reading the configuration pools", exception);
+                return null;
+            }
+        }
+
+        /// <summary>Stores a new pool, giving it the next ID, or updates the stored pool of its ID.</summary>
+        public bool SaveConfigurationPool(CalranexConfigurationPool pool)
+        {
+            try
+            {
+                List<IResultObject> pools = Instances(PoolClass).ToList();
+                IResultObject stored = pools.FirstOrDefault(item => item["PoolID"].IntegerValue == pool.ID);
+                if (pool.ID == 0 || stored == null)
+                {
+                    pool.ID = pools.Select(item => item["PoolID"].IntegerValue).DefaultIfEmpty(0).Max() + 1;
+                    stored = connection.CreateInstance(PoolClass);
+                    stored["PoolID"].IntegerValue = pool.ID;
+                }
+                stored["Name"].StringValue = pool.Name;
+                stored["PoolType"].IntegerValue = (int)pool.PoolType;
+                stored["PoolData"].StringValue = pool.PoolData;
+                stored["ExtraData"].StringValue = pool.ExtraData;
+                stored.Put();
+                return true;
+            }
+            catch (Exception exception)
+            {
+                CIMCApplicationLogger.Instance.LogError("Exception while saving the configuration pool", exception);
+                return false;
+            }
+        }
+
+        public bool DeleteConfigurationPool(int poolId)
+        {
+            try
+            {
+                IResultObject stored = Instances(PoolClass).FirstOrDefault(item => item["PoolID"].IntegerValue == poolId);
+                if (stored == null)
+                    return false;
+                stored.Delete();
+                return true;
+            }
+            catch (Exception exception)
+            {
+                CIMCApplicationLogger.Instance.LogError("Exception while deleting the configuration pool", exception);
+                return false;
+            }
+        }
+
+        #endregion
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Net;
+using System.Windows.Input;
 using System.Xml.Serialization;
 
 namespace Calranex.Integration.Types
@@ -113,5 +114,41 @@ namespace Calranex.Integration.Types
     public enum ContainerItemType
     {
         Driver = 25
+    }
+
+    public enum ConfigurationPoolType
+    {
+        None,
+        IpPool,
+        MacPool,
+        WwnnPool,
+        WwpnPool
+    }
+
+    /// <summary>
+    /// A named range of addresses that server configurations draw from. PoolData holds the range
+    /// as first-last; it stays empty until the pool is saved.
+    /// </summary>
+    public class CalranexConfigurationPool : NotifyPropertyChanged
+    {
+        string name, poolData;
+
+        public int ID { get; set; }
+        public ConfigurationPoolType PoolType { get; set; }
+        public string ExtraData { get; set; }
+        public ICommand EditPool { get; set; }
+        public ICommand DeletePool { get; set; }
+
+        public string Name
+        {
+            get { return name; }
+            set { name = value; OnPropertyChanged("Name"); }
+        }
+
+        public string PoolData
+        {
+            get { return poolData; }
+            set { poolData = value; OnPropertyChanged("PoolData"); }
+        }
     }
 }

@@ -14,7 +14,7 @@ static class Program
     {
         if (args.Length < 2)
         {
-            Console.Error.WriteLine("usage: ConsoleHost <site file> CIMCPropertyPage <device ResourceId> | ImportServers | DriverImportWizard");
+            Console.Error.WriteLine("usage: ConsoleHost <site file> CIMCPropertyPage <device ResourceId> | ImportServers | DriverImportWizard | ConfigurationPools");
             return 2;
         }
         WqlConnectionManager connection = new WqlConnectionManager();
@@ -42,6 +42,8 @@ static class Program
                 return OpenImportServers(pageData);
             case "DriverImportWizard":
                 return OpenDriverImportWizard(pageData);
+            case "ConfigurationPools":
+                return OpenConfigurationPools(pageData);
             default:
                 Console.Error.WriteLine("unknown extension " + args[1]);
                 return 2;
@@ -52,6 +54,8 @@ static class Program
     static int OpenImportServers(SmsPageData pageData) => ShowDialog(new Calranex.Integration.ImportServers.ImportServers(), pageData);
 
     static int OpenDriverImportWizard(SmsPageData pageData) => ShowDialog(new Calranex.Integration.DriverImportWizard.DriverImportWizard(), pageData);
+
+    static int OpenConfigurationPools(SmsPageData pageData) => ShowDialog(new Calranex.Integration.PoolManager.ConfigurationPools(), pageData);
 
     static int ShowDialog(SmsCustomDialog dialog, SmsPageData pageData)
     {

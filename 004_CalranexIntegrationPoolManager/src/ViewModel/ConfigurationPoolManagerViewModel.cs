@@ -58,7 +58,7 @@ namespace Calranex.Integration.PoolManager.ViewModel
                     this.EnableDeleteButton = false;
                     this.EnableEditButton = false;
                 }
-                OnPropertyChanged("SelectedProfileIndex");
+                OnPropertyChanged("SelectedPoolIndex");
                 OnPropertyChanged("EnableDeleteButton");
                 OnPropertyChanged("EnableEditButton");
             }
