@@ -356,5 +356,60 @@ namespace Calranex.Integration.ConfigurationManager
         }
 
         #endregion
+
+        #region Configuration tasks
+
+        /// <summary>The integration's class holding the configuration tasks.</summary>
+        const string TaskClass = "Calranex_ConfigurationTask";
+
+        public IList<ConfigurationTaskStatus> GetAllTasks()
+        {
+            try
+            {
+                return Instances(TaskClass).Select(task => new ConfigurationTaskStatus
+                {
+                    TaskId = task["TaskID"].IntegerValue,
+                    TaskName = task["TaskName"].StringValue,
+                    ServerID = task["ResourceId"].StringValue,
+                    TaskStatus = task["TaskStatus"].StringValue,
+                    StatusMessage = task["StatusMessage"].StringValue
+                }).OrderBy(task => task.TaskId).ToList();
+            }
+            catch (Exception exception)
+            {
+                CIMCApplicationLogger.Instance.LogError("Exception while reading the configuration tasks", exception);
+                return null;
+            }
+        }
+
+        public bool DeleteConfigurationTask(int taskId)
+        {
+            IResultObject task = Instances(TaskClass).FirstOrDefault(item => item["TaskID"].IntegerValue == taskId);
+            if (task == null)
+                return false;
+            task.Delete();
+            return true;
+        }
+
+        /// <summary>
+        /// A device's serial number, controller address and credentials, the password decrypted with
+        /// the site code; null for a device without a controller record.
+        /// </summary>
+        public CalranexUCSServer GetSystemByResourceID(string resourceId)
+        {
+            Dictionary<string, string> record = GetCIMCPropertyList(resourceId);
+            if (record == null)
+                return null;
+            bool isSecure;
+            bool.TryParse(record["IsSecure"], out isSecure);
+            return new CalranexUCSServer
+            {
+                SerialTag = record["SerialNumber"],
+                IPAddress = record["IPAddress"],
+                Credentials = new CIMCCredentials(record["UserName"], Utilities.Decrypt(record["Password"], SiteCode), isSecure, record["Port"])
+            };
+        }
+
+        #endregion
     }
 }

@@ -151,4 +151,34 @@ namespace Calranex.Integration.Types
             set { poolData = value; OnPropertyChanged("PoolData"); }
         }
     }
+
+    public enum TaskStatus
+    {
+        New,
+        InProgress,
+        Completed,
+        Error
+    }
+
+    /// <summary>
+    /// A configuration task run on a server, with its status as a TaskStatus name.
+    /// </summary>
+    public class ConfigurationTaskStatus
+    {
+        public int TaskId { get; set; }
+        public string TaskName { get; set; }
+        public string ServerID { get; set; }
+        public string TaskStatus { get; set; }
+        public string StatusMessage { get; set; }
+    }
+
+    /// <summary>
+    /// A server of the site with its management controller's address and credentials.
+    /// </summary>
+    public class CalranexUCSServer
+    {
+        public string SerialTag { get; set; }
+        public string IPAddress { get; set; }
+        public CIMCCredentials Credentials { get; set; }
+    }
 }

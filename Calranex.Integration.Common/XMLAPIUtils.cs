@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -94,6 +95,33 @@ namespace Calranex.Integration.XMLAPIUtils
                 // The session ends on the controller by itself when the logout is lost.
             }
             cookie = null;
+        }
+    }
+
+    public static class XMLAPIUtils
+    {
+        /// <summary>
+        /// Logs in to the server's controller, gets its KVM console launch file and opens it with
+        /// Java Web Start of the registered Java runtime. Returns the error, or empty.
+        /// </summary>
+        public static string LaunchKVMConsole(string serialNumber, string ipAddress, CIMCCredentials credentials, bool is64BitJre)
+        {
+            string javaWebStart = Common.Utilities.GetJavaWebStartPath(is64BitJre);
+            if (javaWebStart == null)
+                return "No Java runtime with Java Web Start is installed";
+            try
+            {
+                string launchFile = Path.Combine(Path.GetTempPath(), serialNumber + "-kvm.jnlp");
+                using (XmlApiSession session = new XmlApiSession(ipAddress, credentials))
+                    File.WriteAllBytes(launchFile, session.Download("/kvm.jnlp"));
+                Process.Start(new ProcessStartInfo(javaWebStart, "\"" + launchFile + "\"") { UseShellExecute = false });
+                return string.Empty;
+            }
+            catch (Exception exception)
+            {
+                Common.CIMCApplicationLogger.Instance.LogError("Exception while launching the KVM console of " + serialNumber, exception);
+                return string.Format("Unable to launch the KVM console of {0}: {1}", serialNumber, exception.Message);
+            }
         }
     }
 

@@ -1,5 +1,5 @@
 // Stand-in for a rack server's management controller: answers the XML API requests the extensions
-// send (login, class queries, logout) over HTTP on the loopback address and port it is given,
+// send (login, class queries, logout, the KVM console's launch file) over HTTP on the loopback address and port it is given,
 // checks the user name and password it was given and answers from the server data it was given.
 using System;
 using System.Collections.Generic;
@@ -46,7 +46,26 @@ namespace Cimc
 
         protected override void Answer(HttpListenerContext context)
         {
+            if (context.Request.Url.AbsolutePath == "/kvm.jnlp")
+            {
+                lock (sessions)
+                    if (!sessions.Contains(context.Request.Cookies["sessionCookie"]?.Value ?? string.Empty))
+                    {
+                        context.Response.StatusCode = 403;
+                        return;
+                    }
+                Write(context.Response, Encoding.UTF8.GetBytes(KvmLaunchFile().ToString()));
+                return;
+            }
             Write(context.Response, Encoding.UTF8.GetBytes(Answer(context.Request).ToString(SaveOptions.DisableFormatting)));
+        }
+
+        /// <summary>The Java Web Start file that opens this server's KVM console.</summary>
+        XElement KvmLaunchFile()
+        {
+            return new XElement("jnlp", new XAttribute("spec", "1.0+"), new XAttribute("codebase", "http://" + ipAddress + "/"),
+                new XElement("information", new XElement("title", "KVM Console " + Data("serial"))),
+                new XElement("application-desc", new XAttribute("main-class", "KvmViewer"), new XElement("argument", ipAddress)));
         }
 
         XElement Answer(HttpListenerRequest request)

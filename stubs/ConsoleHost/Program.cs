@@ -14,7 +14,7 @@ static class Program
     {
         if (args.Length < 2)
         {
-            Console.Error.WriteLine("usage: ConsoleHost <site file> CIMCPropertyPage <device ResourceId> | ImportServers | DriverImportWizard | ConfigurationPools");
+            Console.Error.WriteLine("usage: ConsoleHost <site file> CIMCPropertyPage <device ResourceId> | ImportServers | DriverImportWizard | ConfigurationPools | TaskManager");
             return 2;
         }
         WqlConnectionManager connection = new WqlConnectionManager();
@@ -44,6 +44,8 @@ static class Program
                 return OpenDriverImportWizard(pageData);
             case "ConfigurationPools":
                 return OpenConfigurationPools(pageData);
+            case "TaskManager":
+                return OpenTaskManager(pageData);
             default:
                 Console.Error.WriteLine("unknown extension " + args[1]);
                 return 2;
@@ -56,6 +58,8 @@ static class Program
     static int OpenDriverImportWizard(SmsPageData pageData) => ShowDialog(new Calranex.Integration.DriverImportWizard.DriverImportWizard(), pageData);
 
     static int OpenConfigurationPools(SmsPageData pageData) => ShowDialog(new Calranex.Integration.PoolManager.ConfigurationPools(), pageData);
+
+    static int OpenTaskManager(SmsPageData pageData) => ShowDialog(new Calranex.Integration.TaskManager.TaskManager(), pageData);
 
     static int ShowDialog(SmsCustomDialog dialog, SmsPageData pageData)
     {
