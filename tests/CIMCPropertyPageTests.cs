@@ -48,7 +48,7 @@ namespace Calranex.Tests
             {
                 Assert.False(Forms.Find<DataGridView>(page, "dgViewPropertValue").Visible);
                 Assert.False(Forms.Find<GroupBox>(page, "GrpBoxModCredentials").Visible);
-                Assert.Equal("Calranex Integrated Management Controller Information is not available for this device", Forms.Find<Label>(page, "label1").Text);
+                Assert.Equal("Calranex Integrated Management Controller Information unavailable", Forms.Find<Label>(page, "label1").Text);
             }
         }
 
