@@ -221,7 +221,7 @@ namespace Calranex.Integration.DriverImportWizard.ViewModel
                 this._networkShare = value;
                 // Switching mode raises notifications for the dependent properties, so their
                 // bindings validate again under the new mode.
-                this.OnPropertyChanged("Networkshare");
+                this.OnPropertyChanged("NetworkShare");
                 this.OnPropertyChanged("OSSelected");
                 this.OnPropertyChanged("DownloadPath");
                 this.OnPropertyChanged("FileName");
