@@ -53,16 +53,17 @@ namespace Calranex.Integration.UI.Common.ViewModel
         public bool GetDownloadList()
         {
             NetworkCredential credentials = new NetworkCredential(UserName, Password);
+            IWebProxy proxy = Proxy;
             DownloadList = null;
             try
             {
                 using (WebClient client = new WebClient { Credentials = credentials })
                 {
-                    if (Proxy != null)
-                        client.Proxy = Proxy;
+                    if (proxy != null)
+                        client.Proxy = proxy;
                     XmlResponse = client.DownloadString(CatalogueUrl + "?platform=" + Uri.EscapeDataString(PlatformSelected ?? string.Empty));
                 }
-                DownloadList = Utilities.GetImageListByComponent(XmlResponse, Proxy, credentials, ComponentName);
+                DownloadList = Utilities.GetImageListByComponent(XmlResponse, proxy, credentials, ComponentName);
                 ErrorMessage = DownloadList == null ? "calranex.com offers no " + ComponentName : string.Empty;
             }
             catch (WebException exception)
