@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
@@ -77,9 +78,46 @@ namespace Calranex.Tests
                 new SummaryViewModel()
             }.Select(page => new CompleteStep { ViewModel = page }).ToList());
             wizard.CurrentPageIndex = 3;
-            wizard.InvokeBackgroundWorker();
-            Assert.True(SpinWait.SpinUntil(() => wizard.CurrentPageIndex == 4, TimeSpan.FromSeconds(60)));
+            SynchronizationContext previous = SynchronizationContext.Current;
+            DispatcherContext dispatcher = new DispatcherContext();
+            SynchronizationContext.SetSynchronizationContext(dispatcher);
+            try
+            {
+                wizard.InvokeBackgroundWorker();
+                Assert.True(dispatcher.RunUntil(() => wizard.CurrentPageIndex == 4, TimeSpan.FromSeconds(60)));
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
             return ((SummaryViewModel)wizard.Pages[4].ViewModel).SummaryText;
+        }
+
+        /// <summary>
+        /// Runs the background worker's progress and completion one after another on the test's
+        /// thread, in the order they were posted, as the dialog's dispatcher does.
+        /// </summary>
+        sealed class DispatcherContext : SynchronizationContext
+        {
+            readonly BlockingCollection<Action> posted = new BlockingCollection<Action>();
+
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                posted.Add(() => callback(state));
+            }
+
+            public bool RunUntil(Func<bool> done, TimeSpan timeout)
+            {
+                DateTime end = DateTime.Now + timeout;
+                while (!done())
+                {
+                    TimeSpan left = end - DateTime.Now;
+                    if (left < TimeSpan.Zero || !posted.TryTake(out Action next, left))
+                        return false;
+                    next();
+                }
+                return true;
+            }
         }
 
         IResultObject[] Instances(string className)
