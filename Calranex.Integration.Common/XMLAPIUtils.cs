@@ -28,16 +28,6 @@ namespace Calranex.Integration.XMLAPIUtils
             cookie = (string)answer.Attribute("outCookie");
         }
 
-        public string Address
-        {
-            get { return address; }
-        }
-
-        public string Cookie
-        {
-            get { return cookie; }
-        }
-
         /// <summary>The controller's objects of one class.</summary>
         public IEnumerable<XElement> ResolveClass(string classId)
         {

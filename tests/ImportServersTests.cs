@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
 using Calranex.Integration.Common;
 using Calranex.Integration.ConfigurationManager;
@@ -67,6 +69,10 @@ namespace Calranex.Tests
             refused = Input(i => { i.IsSourceSubnetMask = true; i.NetworkAddress = "127.0.0.0"; });
             Assert.False(Next(refused));
             Assert.Equal("Select a value for Subnet Mask", refused.ErrorMessage);
+            // The page asks the password's check when it loads, so an untouched password is refused.
+            refused = Input(i => { i.IsSourceIPCombination = true; i.IPCombination = "127.0.0.1"; i.Password = null; });
+            Assert.False(Next(refused));
+            Assert.Equal("Please enter a valid CIMC Password", refused.ErrorMessage);
         }
 
         static readonly Dictionary<string, string> serverData = new Dictionary<string, string>
@@ -128,6 +134,26 @@ namespace Calranex.Tests
             Assert.Equal(AuthenticationStatus.Failed.ToString(), row["Status"].ToString());
             Assert.StartsWith("Unable to connect to the Calranex IMC", (string)row["StatusMessage"]);
             Assert.False(authentication.IsValidToMoveNext());
+        }
+
+        [Fact]
+        public void ASecondPassWithNothingNewToCheckTurnsBackAndNextOn()
+        {
+            // The wizard's constructor names its WPF views, which Mono lacks; its authentication pass does not.
+            ImportServersViewModel wizard = (ImportServersViewModel)FormatterServices.GetUninitializedObject(typeof(ImportServersViewModel));
+            MethodInfo authenticate = typeof(ImportServersViewModel).GetMethod("CreateServerInformationView", BindingFlags.NonPublic | BindingFlags.Instance,
+                null, new[] { typeof(Dictionary<string, object>), typeof(AuthenticationProgressViewModel) }, null);
+            AuthenticationProgressViewModel authentication = new AuthenticationProgressViewModel();
+            Dictionary<string, object> addresses = new Dictionary<string, object> { { "127.0.0.24", new CIMCCredentials("admin", "password", false, "18024") } };
+            for (int pass = 0; pass < 2; pass++)
+            {
+                // As Next does on entering the authentication page.
+                wizard.EnableBackButton = wizard.EnableNextButton = false;
+                authenticate.Invoke(wizard, new object[] { addresses, authentication });
+                Assert.True(SpinWait.SpinUntil(() => wizard.EnableBackButton && wizard.EnableNextButton, TimeSpan.FromSeconds(30)));
+            }
+            Assert.Equal("Complete", authentication.AuthenticationProgress);
+            Assert.Equal(AuthenticationStatus.Failed.ToString(), authentication.ServerInformationTable.Rows.Find("127.0.0.24")["Status"].ToString());
         }
 
         [Fact]

@@ -9,7 +9,7 @@ namespace Calranex.Integration.UI.Common.View
 {
     /// <summary>
     /// Shows the current page of the WizardControlViewModel it is bound to: the page's view is made
-    /// from its ViewType once, with the page's view model as its DataContext.
+    /// from its ViewType once, and gets the page's view model as its DataContext each time it is shown.
     /// </summary>
     public partial class WizardControlView : UserControl
     {
@@ -41,8 +41,14 @@ namespace Calranex.Integration.UI.Common.View
             if (step != null && !views.TryGetValue(step, out view))
             {
                 view = (FrameworkElement)Activator.CreateInstance(step.ViewType);
-                view.DataContext = step.ViewModel;
                 views[step] = view;
+            }
+            if (view != null)
+            {
+                // The view models hand their grids new tables after Back, so the view reads its
+                // view model afresh.
+                view.DataContext = null;
+                view.DataContext = step.ViewModel;
             }
             stepHost.Content = view;
         }

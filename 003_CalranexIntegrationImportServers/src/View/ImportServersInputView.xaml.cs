@@ -28,8 +28,11 @@ namespace Calranex.Integration.ImportServers.View
 
         private void pwdBoxPassword_PasswordChanged(object sender, RoutedEventArgs e)
         {
-            // A PasswordBox offers no bindable password, so the view model gets it here.
-            ((ViewModel.ImportServersInputViewModel)DataContext).Password = pwdBoxPassword.Password;
+            // A PasswordBox offers no bindable password, so the view model gets it here and its
+            // check is asked as a binding would; the page also runs this when it loads.
+            ViewModel.ImportServersInputViewModel viewModel = (ViewModel.ImportServersInputViewModel)DataContext;
+            viewModel.Password = pwdBoxPassword.Password;
+            _ = viewModel["Password"];
         }
     }
 }

@@ -147,11 +147,11 @@ namespace Calranex.Integration.ImportServers.ViewModel
                             // stay enabled.
                             if (importServersInputVM.IPAddressList != null)
                             {
-                                CreateServerInformationView(importServersInputVM.IPAddressList, (AuthenticationProgressViewModel)Pages[1].ViewModel);
-                                // Back and Next stay disabled until authProgressVM_AuthComplete
-                                // turns them on again.
+                                // Back and Next are disabled before authentication starts, and
+                                // stay so until authProgressVM_AuthComplete turns them on again.
                                 EnableBackButton = false;
                                 EnableNextButton = false;
+                                CreateServerInformationView(importServersInputVM.IPAddressList, (AuthenticationProgressViewModel)Pages[1].ViewModel);
                             }
                             break;
                         case 2:
