@@ -182,9 +182,14 @@ namespace Calranex.Integration.ConfigurationManager
                 IResultObject category = FindInstance("SMS_CategoryInstance", "LocalizedCategoryInstanceName", categoryName);
                 if (category == null)
                 {
+                    // The provider shows the localized name as LocalizedCategoryInstanceName, which is read-only.
                     category = connection.CreateInstance("SMS_CategoryInstance");
+                    category["CategoryInstance_UniqueID"].StringValue = "DriverCategories:" + Guid.NewGuid();
                     category["CategoryTypeName"].StringValue = "DriverCategories";
-                    category["LocalizedCategoryInstanceName"].StringValue = categoryName;
+                    IResultObject localizedName = connection.CreateEmbeddedObjectInstance("SMS_Category_LocalizedProperties");
+                    localizedName["CategoryInstanceName"].StringValue = categoryName;
+                    localizedName["LocaleID"].IntegerValue = 1033;
+                    category.SetArrayItems("LocalizedInformation", new List<IResultObject> { localizedName });
                     category.Put();
                 }
                 return category["CategoryInstance_UniqueID"].StringValue;
@@ -226,8 +231,10 @@ namespace Calranex.Integration.ConfigurationManager
             errorMessage = string.Empty;
             try
             {
-                IResultObject driver = connection.ExecuteMethod("SMS_Driver", "CreateFromINF",
-                    new Dictionary<string, object> { { "DriverPath", driverPath }, { "INFFile", infFile } })["Driver"].ObjectValue as IResultObject;
+                // The new driver comes back as an embedded object, not yet an instance of the site.
+                IResultObject result = connection.ExecuteMethod("SMS_Driver", "CreateFromINF",
+                    new Dictionary<string, object> { { "DriverPath", driverPath }, { "INFFile", infFile } });
+                IResultObject driver = connection.CreateInstance(result["Driver"].ObjectValue);
                 driver["ContentSourcePath"].StringValue = driverPath;
                 driver["IsEnabled"].BooleanValue = true;
                 driver.Put();
@@ -242,9 +249,13 @@ namespace Calranex.Integration.ConfigurationManager
 
         public void AddDriversToDriverPackage(IResultObject driverPackage, IResultObject driver)
         {
+            // The package takes the driver's content, which the site keeps apart from the driver's CI.
+            int driverId = driver["CI_ID"].IntegerValue;
+            int[] contentIds = Instances("SMS_CIToContent").Where(content => content["CI_ID"].IntegerValue == driverId)
+                .Select(content => content["ContentID"].IntegerValue).ToArray();
             driverPackage.ExecuteMethod("AddDriverContent", new Dictionary<string, object>
             {
-                { "ContentIDs", new[] { driver["CI_ID"].IntegerValue } },
+                { "ContentIDs", contentIds },
                 { "ContentSourcePath", new[] { driver["ContentSourcePath"].StringValue } },
                 { "bRefreshDPs", false }
             });
@@ -262,10 +273,17 @@ namespace Calranex.Integration.ConfigurationManager
         public void AddDriverToBootImagePackage(IResultObject driver, string bootImageId)
         {
             IResultObject bootImage = FindInstance("SMS_BootImagePackage", "PackageID", bootImageId);
+            // ReferencedDrivers is a lazy property: an array of SMS_Driver_Details.
+            bootImage.Get();
+            List<IResultObject> referencedDrivers = bootImage.GetArrayItems("ReferencedDrivers");
             int driverId = driver["CI_ID"].IntegerValue;
-            if (!bootImage["ReferencedDrivers"].IntegerArrayValue.Contains(driverId))
+            if (!referencedDrivers.Any(details => details["ID"].IntegerValue == driverId))
             {
-                bootImage["ReferencedDrivers"].IntegerArrayValue = bootImage["ReferencedDrivers"].IntegerArrayValue.Concat(new[] { driverId }).ToArray();
+                IResultObject driverDetails = connection.CreateEmbeddedObjectInstance("SMS_Driver_Details");
+                driverDetails["ID"].IntegerValue = driverId;
+                driverDetails["SourcePath"].StringValue = driver["ContentSourcePath"].StringValue;
+                referencedDrivers.Add(driverDetails);
+                bootImage.SetArrayItems("ReferencedDrivers", referencedDrivers);
                 bootImage.Put();
             }
         }

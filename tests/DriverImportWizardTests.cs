@@ -245,7 +245,7 @@ namespace Calranex.Tests
             Assert.Equal(Package, package["Name"].StringValue);
             IResultObject[] drivers = Instances("SMS_Driver");
             Assert.Equal(new[] { "calmgmt.inf", "calnet.inf" }, drivers.Select(d => d["DriverINFFile"].StringValue).OrderBy(n => n));
-            Assert.Equal(drivers.Select(d => d["CI_ID"].IntegerValue).OrderBy(i => i),
+            Assert.Equal(Instances("SMS_CIToContent").Where(c => drivers.Any(d => d["CI_ID"].IntegerValue == c["CI_ID"].IntegerValue)).Select(c => c["ContentID"].IntegerValue).OrderBy(i => i),
                 Instances("SMS_PackageToContent").Where(c => c["PackageID"].StringValue == package["PackageID"].StringValue).Select(c => c["ContentID"].IntegerValue).OrderBy(i => i));
             IResultObject folderNode = Assert.Single(Instances("SMS_ObjectContainerNode"));
             Assert.Equal(new object[] { Package, 25 }, new object[] { folderNode["Name"].StringValue, folderNode["ObjectType"].IntegerValue });
@@ -255,9 +255,12 @@ namespace Calranex.Tests
             IResultObject network = drivers.Single(d => d["DriverClass"].StringValue == "Net");
             Assert.Equal("Calranex", network["DriverProvider"].StringValue);
             IResultObject bootImage = Assert.Single(Instances("SMS_BootImagePackage"));
-            Assert.Equal(new[] { network["CI_ID"].IntegerValue }, bootImage["ReferencedDrivers"].IntegerArrayValue);
+            IResultObject referenced = Assert.Single(bootImage.GetArrayItems("ReferencedDrivers"));
+            Assert.Equal(new object[] { network["CI_ID"].IntegerValue, network["ContentSourcePath"].StringValue }, new object[] { referenced["ID"].IntegerValue, referenced["SourcePath"].StringValue });
             Assert.Equal(1, bootImage["SourceVersion"].IntegerValue);
-            Assert.Single(network["CategoryInstance_UniqueIDs"].StringArrayValue);
+            string category = Assert.Single(network["CategoryInstance_UniqueIDs"].StringArrayValue);
+            Assert.Equal("Calranex UCS Windows PE Drivers (x64)", Instances("SMS_CategoryInstance")
+                .Single(c => c["CategoryInstance_UniqueID"].StringValue == category)["LocalizedCategoryInstanceName"].StringValue);
         }
     }
 }

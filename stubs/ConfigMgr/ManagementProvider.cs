@@ -1,5 +1,6 @@
 // Stand-in for the SMS Provider client: a connection whose instances live in memory, loaded from a
 // small site file. It answers "SELECT * FROM Class" and runs the provider methods in ProviderMethods.
+// A property may hold embedded objects (WqlEmbeddedObject), read and written as instances.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,6 +17,10 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
         public abstract QueryProcessorBase QueryProcessor { get; }
 
         public abstract IResultObject CreateInstance(string className);
+
+        public abstract IResultObject CreateInstance(object instanceObject);
+
+        public abstract IResultObject CreateEmbeddedObjectInstance(string className);
 
         public abstract IResultObject ExecuteMethod(string className, string methodName, Dictionary<string, object> methodParameters);
     }
@@ -40,8 +45,9 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
         public int IntegerValue { get => Convert.ToInt32(ObjectValue, CultureInfo.InvariantCulture); set => ObjectValue = value; }
         public bool BooleanValue { get => ObjectValue != null && Convert.ToBoolean(ObjectValue, CultureInfo.InvariantCulture); set => ObjectValue = value; }
         public string[] StringArrayValue { get => ObjectValue as string[] ?? new string[0]; set => ObjectValue = value; }
-        public int[] IntegerArrayValue { get => ObjectValue as int[] ?? new int[0]; set => ObjectValue = value; }
 
+        public virtual List<IResultObject> GetArrayItems(string propertyName) => throw new NotSupportedException();
+        public virtual void SetArrayItems(string propertyName, List<IResultObject> arrayItems) => throw new NotSupportedException();
         public virtual void Get() => throw new NotSupportedException();
         public virtual void Put() => throw new NotSupportedException();
         public virtual void Delete() => throw new NotSupportedException();
@@ -94,6 +100,15 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine
         public override QueryProcessorBase QueryProcessor => new WqlQueryProcessor(this);
 
         public override IResultObject CreateInstance(string className) => new WqlResultObject(this, className, new Dictionary<string, object>(), null);
+
+        /// <summary>A new instance from an embedded object, as a method's out parameter holds it.</summary>
+        public override IResultObject CreateInstance(object instanceObject)
+        {
+            WqlEmbeddedObject embedded = (WqlEmbeddedObject)instanceObject;
+            return new WqlResultObject(this, embedded.ClassName, new Dictionary<string, object>(embedded.Properties), null);
+        }
+
+        public override IResultObject CreateEmbeddedObjectInstance(string className) => CreateInstance(className);
 
         public override IResultObject ExecuteMethod(string className, string methodName, Dictionary<string, object> methodParameters)
             => ProviderMethods.Run(this, className, null, methodName, methodParameters);
@@ -157,6 +172,14 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine
 
         public override IResultObject this[string propertyName] => new WqlPropertyValue(Properties, propertyName);
 
+        internal WqlEmbeddedObject Embedded() => new WqlEmbeddedObject(ClassName, new Dictionary<string, object>(Properties));
+
+        public override List<IResultObject> GetArrayItems(string propertyName)
+            => (this[propertyName].ObjectValue as WqlEmbeddedObject[] ?? new WqlEmbeddedObject[0]).Select(item => connection.CreateInstance(item)).ToList();
+
+        public override void SetArrayItems(string propertyName, List<IResultObject> arrayItems)
+            => this[propertyName].ObjectValue = arrayItems.Select(item => ((WqlResultObject)item).Embedded()).ToArray();
+
         public override void Get()
         {
             if (stored == null)
@@ -170,6 +193,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine
         {
             lock (connection.Sync)
             {
+                ProviderMethods.FillReadOnly(ClassName, Properties);
                 if (stored == null)
                 {
                     ProviderMethods.AssignKeys(connection, ClassName, Properties);
@@ -210,5 +234,19 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine
             get => properties.TryGetValue(name, out object value) ? value : null;
             set => properties[name] = value;
         }
+    }
+
+    /// <summary>An embedded object as a property holds it: its class and its own property bag.</summary>
+    class WqlEmbeddedObject
+    {
+        internal WqlEmbeddedObject(string className, Dictionary<string, object> properties)
+        {
+            ClassName = className;
+            Properties = properties;
+        }
+
+        public string ClassName { get; }
+
+        internal Dictionary<string, object> Properties { get; }
     }
 }

@@ -16,7 +16,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine
             { "SMS_R_System", (c, p) => p["ResourceId"] = c.NextKey() },
             { "SMS_DriverPackage", (c, p) => p["PackageID"] = c.NamedValueDictionary["ConnectedSiteCode"] + (c.NextKey() & 0xFFFFF).ToString("X5") },
             { "SMS_Driver", (c, p) => p["CI_UniqueID"] = "DriverCI_" + (p["CI_ID"] = c.NextKey()) },
-            { "SMS_CategoryInstance", (c, p) => p["CategoryInstance_UniqueID"] = "DriverCategories:" + (p["CategoryInstanceID"] = c.NextKey()) },
+            { "SMS_CategoryInstance", (c, p) => p["CategoryInstanceID"] = c.NextKey() },
             { "SMS_ObjectContainerNode", (c, p) => p["ContainerNodeID"] = c.NextKey() },
             { "SMS_ObjectContainerItem", (c, p) => p["MemberID"] = c.NextKey() },
         };
@@ -31,6 +31,16 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine
                 properties[property.Key] = property.Value;
         }
 
+        /// <summary>
+        /// Read-only properties the provider fills from others at every save: a category's name
+        /// comes from its first localized name.
+        /// </summary>
+        internal static void FillReadOnly(string className, Dictionary<string, object> properties)
+        {
+            if (string.Equals(className, "SMS_CategoryInstance", StringComparison.OrdinalIgnoreCase))
+                properties["LocalizedCategoryInstanceName"] = ((WqlEmbeddedObject[])properties["LocalizedInformation"])[0].Properties["CategoryInstanceName"];
+        }
+
         internal static IResultObject Run(WqlConnectionManager connection, string className, WqlResultObject instance, string methodName, Dictionary<string, object> parameters)
         {
             switch (className + "." + methodName)
@@ -42,6 +52,8 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine
                 case "SMS_DriverPackage.AddDriverContent":
                     foreach (int contentId in (int[])parameters["ContentIDs"])
                     {
+                        if (Find(connection, "SMS_CIToContent", content => content["ContentID"].IntegerValue == contentId) == null)
+                            throw new ArgumentException("No content has the ID " + contentId);
                         IResultObject link = connection.CreateInstance("SMS_PackageToContent");
                         link["PackageID"].StringValue = instance["PackageID"].StringValue;
                         link["ContentID"].IntegerValue = contentId;
@@ -60,9 +72,10 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine
 
         /// <summary>
         /// A driver as the provider reads it from an INF file: its class, its provider (a %string%
-        /// resolved from [Strings]) and whether it is boot critical (storage controllers are).
+        /// resolved from [Strings]) and whether it is boot critical (storage controllers are); it gets
+        /// its CI and the CI's content, and comes back as an embedded object.
         /// </summary>
-        static IResultObject CreateFromINF(WqlConnectionManager connection, string driverPath, string infFile)
+        static WqlEmbeddedObject CreateFromINF(WqlConnectionManager connection, string driverPath, string infFile)
         {
             Dictionary<string, string> values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             string section = null;
@@ -79,13 +92,18 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine
             values.TryGetValue("Version.Provider", out string provider);
             if (provider != null && provider.StartsWith("%") && values.TryGetValue("Strings." + provider.Trim('%'), out string resolved))
                 provider = resolved;
-            IResultObject driver = connection.CreateInstance("SMS_Driver");
+            WqlResultObject driver = (WqlResultObject)connection.CreateInstance("SMS_Driver");
             driver["DriverINFFile"].StringValue = infFile;
             driver["DriverClass"].StringValue = driverClass;
             driver["DriverProvider"].StringValue = provider;
             driver["DriverBootCritical"].BooleanValue = new[] { "SCSIAdapter", "HDC" }.Contains(driverClass, StringComparer.OrdinalIgnoreCase);
             driver["LocalizedDisplayName"].StringValue = Path.GetFileNameWithoutExtension(infFile);
-            return driver;
+            AssignKeys(connection, "SMS_Driver", driver.Properties);
+            IResultObject content = connection.CreateInstance("SMS_CIToContent");
+            content["CI_ID"].IntegerValue = driver["CI_ID"].IntegerValue;
+            content["ContentID"].IntegerValue = connection.NextKey();
+            content.Put();
+            return driver.Embedded();
         }
 
         static IResultObject Output(WqlConnectionManager connection, Dictionary<string, object> values)
