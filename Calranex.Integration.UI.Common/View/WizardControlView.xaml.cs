@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -9,12 +8,10 @@ namespace Calranex.Integration.UI.Common.View
 {
     /// <summary>
     /// Shows the current page of the WizardControlViewModel it is bound to: the page's view is made
-    /// from its ViewType once, and gets the page's view model as its DataContext each time it is shown.
+    /// afresh from its ViewType each time the page is shown, with the page's view model as its DataContext.
     /// </summary>
     public partial class WizardControlView : UserControl
     {
-        readonly Dictionary<CompleteStep, FrameworkElement> views = new Dictionary<CompleteStep, FrameworkElement>();
-
         public WizardControlView()
         {
             InitializeComponent();
@@ -38,16 +35,11 @@ namespace Calranex.Integration.UI.Common.View
         {
             CompleteStep step = (DataContext as WizardControlViewModel)?.CurrentPage;
             FrameworkElement view = null;
-            if (step != null && !views.TryGetValue(step, out view))
+            if (step != null)
             {
+                // The view models hand their grids new tables after Back without notice, so a view
+                // made afresh reads its view model when the page is shown.
                 view = (FrameworkElement)Activator.CreateInstance(step.ViewType);
-                views[step] = view;
-            }
-            if (view != null)
-            {
-                // The view models hand their grids new tables after Back, so the view reads its
-                // view model afresh.
-                view.DataContext = null;
                 view.DataContext = step.ViewModel;
             }
             stepHost.Content = view;
