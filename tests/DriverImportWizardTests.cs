@@ -145,6 +145,9 @@ namespace Calranex.Tests
                 DownloadViewModel download = new DownloadViewModel { CatalogueUrl = site.CatalogueUrl, UserName = "cco-user", Password = "wrong", PlatformSelected = "C240", ComponentName = Component };
                 Assert.False(download.GetDownloadList());
                 Assert.StartsWith("Unable to get the driver list from calranex.com", download.ErrorMessage);
+                // The dialog returned no list; another operating system asks again and finds none.
+                SaveZipViewModel noList = new SaveZipViewModel(true, true, connection) { DownloadVM = download, OSSelected = "Windows Server 2012" };
+                Assert.Null(noList.DriverZipList);
 
                 download.Password = "cco-secret";
                 Assert.True(download.GetDownloadList(), download.ErrorMessage);
@@ -231,6 +234,15 @@ namespace Calranex.Tests
             Assert.Equal(string.Empty, saveZip["OSSelected"]);
             Assert.Equal(new[] { "CAL00004" }, new ConfigMgrWrapper(connection).GetBootImageListByArchitecture("9", saveZip.BootImageVersion).Keys);
             Assert.Equal(new[] { "CAL00002" }, new ConfigMgrWrapper(connection).GetBootImageListByArchitecture("9", "6.3.9600").Keys);
+
+            // Back empties the page; filled again, ticking every image still ticks Select all.
+            BootImageSelectionViewModel bootImages = new BootImageSelectionViewModel();
+            bootImages.DriverInformationTable.Rows.Add("CAL00002", "Boot image", false);
+            Assert.True(bootImages.IsValidToMoveBack());
+            bootImages.DriverInformationTable.Rows.Add("CAL00004", "Boot image", false);
+            bootImages.DriverInformationTable.Rows[0]["Selected"] = true;
+            Assert.True(bootImages.SelectAll);
+            Assert.Equal(new[] { "CAL00004" }, bootImages.SelectedBootImage);
         }
 
         [Fact]

@@ -153,7 +153,7 @@ namespace Calranex.Integration.DriverImportWizard.ViewModel
         /// <returns></returns>
         public override bool IsValidToMoveBack()
         {
-            _driverInformationTable = null;
+            _driverInformationTable.Clear();
             _selectAll = false;
             this.UpdatePoint = false;
             OnPropertyChanged("UpdatePoint");

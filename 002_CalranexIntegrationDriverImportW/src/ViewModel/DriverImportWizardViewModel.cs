@@ -147,8 +147,10 @@ namespace Calranex.Integration.DriverImportWizard.ViewModel
                     MessageBox.Show(this.CurrentPage.ViewModel.ErrorMessage, Resources.CreateCalranexUCSCSeriesServerDriverPackage, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
-            catch
+            catch (Exception exception)
             {
+                CIMCApplicationLogger.Instance.LogError("Exception while moving to the next page", exception);
+                MessageBox.Show(exception.Message, Resources.CreateCalranexUCSCSeriesServerDriverPackage, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

@@ -126,13 +126,13 @@ namespace Calranex.Integration.DriverImportWizard.ViewModel
         /// <returns></returns>
         private string CallOpenFolderDialog(string initDirectory)
         {
-            string selectedPath = string.Empty;
+            string selectedPath = initDirectory;
             try
             {
                 // The folder is chosen through the console's browser, which is parented through
                 // the handle stored by the dialog. A path is kept only if CheckNetFolderPath
-                // accepts it; otherwise this returns an empty string. Because the commands assign
-                // the result, cancelling or a rejected path clears the existing value.
+                // accepts it; otherwise this returns the folder chosen before, so cancelling or a
+                // rejected path keeps the existing value.
                 string smsPathSelected = Microsoft.ConfigurationManagement.AdminConsole.Common.SmsFolderBrowserHelper.BrowseFolder(Model.DriverImportHelper.Handle, Model.DriverImportHelper.Parent, initDirectory, false);
                 if (Microsoft.ConfigurationManagement.AdminConsole.OsdCommon.OsdUtilities.CheckNetFolderPath(smsPathSelected))
                 {

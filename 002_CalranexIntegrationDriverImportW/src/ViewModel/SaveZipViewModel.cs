@@ -286,7 +286,11 @@ namespace Calranex.Integration.DriverImportWizard.ViewModel
                 // query returns a list, so a failed query is tried again on the next change.
                 if (string.Compare(DownloadVM.ComponentName, imgName, true) != 0)
                 {
-                    this.DriverZipList.Clear();
+                    // The list is null while no download dialog has returned one.
+                    if (this.DriverZipList != null)
+                    {
+                        this.DriverZipList.Clear();
+                    }
                     // Reuses the user name, password and proxy entered earlier in the download
                     // dialog.
                     NetworkCredential creds = new NetworkCredential(DownloadVM.UserName, DownloadVM.Password);
@@ -507,8 +511,8 @@ namespace Calranex.Integration.DriverImportWizard.ViewModel
                                 // The boot image version is taken from the OS name, in the same
                                 // way as from the package name in local zip mode.
                                 this.BootImageVersion = this.GetBootImageVersion(this.OSSelected);
+                                this.validationResult = string.Empty;
                             }
-                            this.validationResult = string.Empty;
                             this.errOSSelected = this.validationResult;
                         }
                         break;
