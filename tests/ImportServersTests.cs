@@ -66,6 +66,9 @@ namespace Calranex.Tests
             refused = Input(i => { i.IsSourceIPCombination = true; i.IPCombination = "127.0.0.300"; });
             Assert.False(Next(refused, "IPCombination"));
             Assert.Equal("127.0.0.300 is not a valid IP Address or IP Address range", refused.ErrorMessage);
+            refused = Input(i => { i.IsSourceIPRange = true; i.FromAddress = "127.0.0.1"; i.FromAddress = "127.0.0.x"; i.ToAddress = "127.0.0.12"; });
+            Assert.False(Next(refused, "FromAddress"));
+            Assert.Equal("Enter a valid IP Address", refused.ErrorMessage);
             refused = Input(i => { i.IsSourceSubnetMask = true; i.NetworkAddress = "127.0.0.0"; });
             Assert.False(Next(refused));
             Assert.Equal("Select a value for Subnet Mask", refused.ErrorMessage);

@@ -38,48 +38,48 @@ namespace Calranex.Integration.ImportServers.View
                 {
                     // The direction stored on the column picks the next order. The first click
                     // sorts ascending and each further click flips it.
-                    if (e.Column.SortDirection == System.ComponentModel.ListSortDirection.Descending && e.Column.SortDirection != null)
+                    if (e.Column.SortDirection == System.ComponentModel.ListSortDirection.Ascending && e.Column.SortDirection != null)
                     {
                         dataGridDataView.Sort = "Tag desc";
-                        e.Column.SortDirection = System.ComponentModel.ListSortDirection.Ascending;
+                        e.Column.SortDirection = System.ComponentModel.ListSortDirection.Descending;
 
                     }
                     else
                     {
                         dataGridDataView.Sort = "Tag asc";
-                        e.Column.SortDirection = System.ComponentModel.ListSortDirection.Descending;
+                        e.Column.SortDirection = System.ComponentModel.ListSortDirection.Ascending;
                     }
                 }
                 //if column header string is equal to "Status" then the data grid is sorted by status
                 else if (e.Column.Header.ToString() == "Status")
                 {
-                    if (e.Column.SortDirection == System.ComponentModel.ListSortDirection.Descending && e.Column.SortDirection != null)
+                    if (e.Column.SortDirection == System.ComponentModel.ListSortDirection.Ascending && e.Column.SortDirection != null)
                     {
                         // "status" resolves to the Status column because DataTable column names
                         // match without regard to case.
                         dataGridDataView.Sort = "status desc";
-                        e.Column.SortDirection = System.ComponentModel.ListSortDirection.Ascending;
+                        e.Column.SortDirection = System.ComponentModel.ListSortDirection.Descending;
 
                     }
                     else
                     {
                         dataGridDataView.Sort = "status asc";
-                        e.Column.SortDirection = System.ComponentModel.ListSortDirection.Descending;
+                        e.Column.SortDirection = System.ComponentModel.ListSortDirection.Ascending;
                     }
                 }
                 //if column header string is equal to "Status Message" then the data grid is sorted by status message
                 else if (e.Column.Header.ToString() == "Status Message")
                 {
-                    if (e.Column.SortDirection == System.ComponentModel.ListSortDirection.Descending && e.Column.SortDirection != null)
+                    if (e.Column.SortDirection == System.ComponentModel.ListSortDirection.Ascending && e.Column.SortDirection != null)
                     {
                         dataGridDataView.Sort = "StatusMessage desc";
-                        e.Column.SortDirection = System.ComponentModel.ListSortDirection.Ascending;
+                        e.Column.SortDirection = System.ComponentModel.ListSortDirection.Descending;
 
                     }
                     else
                     {
                         dataGridDataView.Sort = "StatusMessage asc";
-                        e.Column.SortDirection = System.ComponentModel.ListSortDirection.Descending;
+                        e.Column.SortDirection = System.ComponentModel.ListSortDirection.Ascending;
                     }
                 }
                 // Marked handled so the grid does not apply its own sort over the view's.

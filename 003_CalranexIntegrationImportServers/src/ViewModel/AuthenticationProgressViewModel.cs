@@ -193,6 +193,16 @@ namespace Calranex.Integration.ImportServers.ViewModel
                 //assigns Processing 0 to the authentication progress
                 AuthenticationProgress = string.Format(Resources.ProcessingX0, 0);
 
+                //releases the doneevents of the previous pass once each is set
+                if (_doneEvents != null)
+                {
+                    foreach (ManualResetEvent doneEvent in _doneEvents)
+                    {
+                        doneEvent.WaitOne();
+                        doneEvent.Dispose();
+                    }
+                }
+
                 //initializing the doneevents for the threading
                 _doneEvents = new ManualResetEvent[count];
                 ServerInformationCollector[] collector = new ServerInformationCollector[count];

@@ -192,8 +192,9 @@ namespace Calranex.Integration.ImportServers.ViewModel
                 if (authCompletedCount == ProgressBarMaxValue)
                 {
                     // Unlike the authentication step, no completion event is raised here; only the
-                    // progress text changes.
+                    // progress text changes, and its change is announced.
                     ImportProgress = "Complete";
+                    OnPropertyChanged("ImportProgress");
                }
             }
         }

@@ -242,9 +242,10 @@ namespace Calranex.Integration.ImportServers.ViewModel
             {
                 if (octets[i].Trim().Length > 0)
                 {
-                    // An octet that is not a whole number makes Convert.ToInt32 throw, and the
-                    // exception reaches the FromAddress setter.
-                    normalized = normalized + Convert.ToInt32(octets[i].Trim()) + ".";
+                    // An octet that is not a whole number is kept as typed, so the address
+                    // check reports it.
+                    int octet;
+                    normalized = normalized + (Int32.TryParse(octets[i].Trim(), out octet) ? octet.ToString() : octets[i].Trim()) + ".";
                 }
                 else
                 {
