@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -44,11 +44,17 @@ namespace Calranex.Tests
                 Directory.Delete(javaHome, true);
         }
 
-        /// <summary>The view model with the site's tasks and their servers loaded, as its refresh does.</summary>
+        /// <summary>
+        /// The view model once its first refresh has loaded the site's tasks and their servers. Made
+        /// with no synchronization context, the refresh makes its view inline; Mono has no WPF, so
+        /// that fails and is logged, where xunit's context would fail the test with it.
+        /// </summary>
         static TaskManagerViewModel Load()
         {
-            TaskManagerViewModel taskManager = new TaskManagerViewModel { TaskList = new ObservableCollection<ConfigurationTaskStatus>(ExecutionContextData.Instance.CMWrapper.GetAllTasks()) };
-            typeof(TaskManagerViewModel).GetMethod("UpdateServerList", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(taskManager, null);
+            SynchronizationContext.SetSynchronizationContext(null);
+            TaskManagerViewModel taskManager = new TaskManagerViewModel();
+            BackgroundWorker refresh = (BackgroundWorker)typeof(TaskManagerViewModel).GetField("UpdateTasksBgWorker", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(taskManager);
+            Assert.True(SpinWait.SpinUntil(() => !refresh.IsBusy, TimeSpan.FromSeconds(30)));
             return taskManager;
         }
 
@@ -156,6 +162,9 @@ namespace Calranex.Tests
             using (Form host = new Form())
                 Forms.WhileModal(host, () => taskManager.LaunchCIMCWebGUICommand.Execute(null), message => { messages.Add(message); message.Close(); });
             Assert.Single(messages);
+            // A task without a server ID has no server either.
+            taskManager.SelectedTask = new ConfigurationTaskStatus();
+            Assert.Null(taskManager.SelectedServer);
         }
     }
 }

@@ -41,6 +41,11 @@ namespace Calranex.Integration.TaskManager.ViewModel
 
         private Dictionary<string, CalranexUCSServer> _serverList;
         private System.Timers.Timer taskTimer;
+        /// <summary>
+        /// The context of the thread that made this view model, the dialog's; the tasks view is
+        /// made on it, since a collection view belongs to the thread it is made on.
+        /// </summary>
+        private SynchronizationContext _uiContext;
 
         #endregion Private Data
 
@@ -50,6 +55,7 @@ namespace Calranex.Integration.TaskManager.ViewModel
         public TaskManagerViewModel()
         {
             UpdateTasksBgWorker = new BackgroundWorker();
+            _uiContext = SynchronizationContext.Current ?? new SynchronizationContext();
 
             // Initialize and start the timer
             double timerInterval = Properties.Settings.Default.TimeIntervalToRefreshTasksGrid;
@@ -309,8 +315,8 @@ namespace Calranex.Integration.TaskManager.ViewModel
             get
             {
                 // The server is looked up on every read from the cache that UpdateServerList
-                // fills.
-                if (SelectedTask != null)
+                // fills. A task without a server ID, which the cache skips, has no server.
+                if (SelectedTask != null && SelectedTask.ServerID != null)
                     return _serverList[SelectedTask.ServerID];
                 else
                     return null;
@@ -411,9 +417,12 @@ namespace Calranex.Integration.TaskManager.ViewModel
                 UpdateServerList();
 
                 // The filter is reattached to the new collection's default view on every load, so
-                // the chosen category survives each refresh.
-                Tasks = CollectionViewSource.GetDefaultView(TaskList);
-                Tasks.Filter = new Predicate<object>(CustomerFilter);
+                // the chosen category survives each refresh. The view is made on the dialog's thread.
+                _uiContext.Send(delegate
+                {
+                    Tasks = CollectionViewSource.GetDefaultView(TaskList);
+                    Tasks.Filter = new Predicate<object>(CustomerFilter);
+                }, null);
             }
             catch(Exception ex)
             {
@@ -527,15 +536,16 @@ namespace Calranex.Integration.TaskManager.ViewModel
             // As a background thread, the launch keeps the UI responsive and does not keep the
             // process alive on exit.
             t1.IsBackground = true;
-            t1.Start();
+            // The server selected at the click is handed to the thread, since the selection may
+            // change before the thread reads it.
+            t1.Start(SelectedServer);
         }
 
 
-        void LaunchKVM()
+        void LaunchKVM(object selectedServer)
         {
-            // SelectedServer is read again on this worker thread, so it reflects the selection at
-            // that moment, not at the time of the click.
-            string message = XMLAPIUtils.XMLAPIUtils.LaunchKVMConsole(SelectedServer.SerialTag, SelectedServer.IPAddress, SelectedServer.Credentials, ExecutionContextData.Instance.Is64BitJRE);
+            CalranexUCSServer server = (CalranexUCSServer)selectedServer;
+            string message = XMLAPIUtils.XMLAPIUtils.LaunchKVMConsole(server.SerialTag, server.IPAddress, server.Credentials, ExecutionContextData.Instance.Is64BitJRE);
 
             if (!String.IsNullOrEmpty(message))
             {
