@@ -215,6 +215,9 @@ namespace Calranex.Integration.CIMCInformationPage
                 cimcPropertyList["Port"] = modCredentials.Port;
                 objCMWrapper.UpdateCIMCRecord(cimcPropertyList);
             }
+
+            //Release the modal dialog's window and resources
+            modCredentials.Dispose();
         }
 
         /*
