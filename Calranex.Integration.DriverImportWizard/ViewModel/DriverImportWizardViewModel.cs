@@ -164,8 +164,8 @@ namespace Calranex.Integration.DriverImportWizard.ViewModel
             {
                 DataTable driverInformationTable = bootImageSelectViewModel.DriverInformationTable;
                 ConfigMgrWrapper wrapper = new ConfigMgrWrapper(connection);
-                SaveZipViewModel szview = this.Pages[0].ViewModel as SaveZipViewModel;
-                Dictionary<string, string> bootlist = wrapper.GetBootImageListByArchitecture("9", szview.BootImageVersion);
+                SaveZipViewModel saveZipViewModel = this.Pages[0].ViewModel as SaveZipViewModel;
+                Dictionary<string, string> bootlist = wrapper.GetBootImageListByArchitecture("9", saveZipViewModel.BootImageVersion);
                 if (bootlist != null)
                 {
                     foreach (var boot in bootlist)
@@ -336,7 +336,7 @@ namespace Calranex.Integration.DriverImportWizard.ViewModel
 
                     double progress = 25;
                     int maxValue = 80;
-                    double driverLoop = (double)(maxValue - progress) / (double)(driverInformation.Count);
+                    double driverLoop = (maxValue - progress) / driverInformation.Count;
                     foreach (var item in driverInformation)
                     {
                         DriverImportBgWorker.ReportProgress((int)progress, string.Format("Importing the driver: \n{0}\\{1}", item.DriverPath, item.DriverName));
@@ -389,7 +389,7 @@ namespace Calranex.Integration.DriverImportWizard.ViewModel
                     {
                         progress = 80;
                         maxValue = 100;
-                        driverLoop = (double)(maxValue - progress) / (double)(bootIdList.Count);
+                        driverLoop = (maxValue - progress) / bootIdList.Count;
                         foreach (var item in bootIdList)
                         {
                             DriverImportBgWorker.ReportProgress((int)progress, "Updating the boot image now");

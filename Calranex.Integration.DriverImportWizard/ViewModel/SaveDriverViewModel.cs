@@ -22,10 +22,10 @@ namespace Calranex.Integration.DriverImportWizard.ViewModel
     {
          #region Data Members
         string validationResult = string.Empty;        
-        string _packSavePath;
-        string _zipSavePath;
-        System.Windows.Input.ICommand _browseCommand1;
-        System.Windows.Input.ICommand _browseCommand2;
+        string _packageSavePath;
+        string _driverSavePath;
+        System.Windows.Input.ICommand _browsePackageSavePathCommand;
+        System.Windows.Input.ICommand _browseDriverSavePathCommand;
 
         #endregion
 
@@ -45,20 +45,21 @@ namespace Calranex.Integration.DriverImportWizard.ViewModel
         public override bool IsValidToMoveNext()
         {
             this.ErrorMessage = string.Empty;
-            // Error reflects only the last validated property. errstring and errstring1 keep each
-            // path's own result, so one valid path cannot hide an error on the other.
+            // Error reflects only the last validated property. errPackageSavePath and
+            // errDriverSavePath keep each path's own result, so one valid path cannot hide an
+            // error on the other.
             if (!string.IsNullOrEmpty(Error))
             {
                 ErrorMessage = Error;
             }
 
-            else if (!string.IsNullOrEmpty(errstring))
+            else if (!string.IsNullOrEmpty(errPackageSavePath))
             {
-                ErrorMessage = errstring;
+                ErrorMessage = errPackageSavePath;
             }
-            else if (!string.IsNullOrEmpty(errstring1))
+            else if (!string.IsNullOrEmpty(errDriverSavePath))
             {
-                ErrorMessage = errstring1;
+                ErrorMessage = errDriverSavePath;
             }
             return string.IsNullOrEmpty(this.ErrorMessage);
         }
@@ -78,12 +79,12 @@ namespace Calranex.Integration.DriverImportWizard.ViewModel
         {
             get
             {
-                return _packSavePath;
+                return _packageSavePath;
             }
 
             set
             {
-                _packSavePath = value;
+                _packageSavePath = value;
                 base.OnPropertyChanged("PackageSavePath");
             }
         }
@@ -95,11 +96,11 @@ namespace Calranex.Integration.DriverImportWizard.ViewModel
         {
             get
             {
-                return _zipSavePath;
+                return _driverSavePath;
             }
             set
             {
-                _zipSavePath = value;
+                _driverSavePath = value;
                 base.OnPropertyChanged("DriverSavePath");
             }
         }
@@ -107,15 +108,15 @@ namespace Calranex.Integration.DriverImportWizard.ViewModel
         /// <summary>
         /// Command to Browse the Package Save Folder
         /// </summary>
-        public ICommand BrowseCommand1
+        public ICommand BrowsePackageSavePathCommand
         {
             get
             {
-                if (_browseCommand1 == null)
+                if (_browsePackageSavePathCommand == null)
                 {
-                    _browseCommand1 = new CustomCommand(() => { this.PackageSavePath = this.CallOpenFolderDialog(this.PackageSavePath); }, true);
+                    _browsePackageSavePathCommand = new CustomCommand(() => { this.PackageSavePath = this.CallOpenFolderDialog(this.PackageSavePath); }, true);
                 }
-                return _browseCommand1;
+                return _browsePackageSavePathCommand;
             }
         }
 
@@ -149,15 +150,15 @@ namespace Calranex.Integration.DriverImportWizard.ViewModel
         /// <summary>
         /// Command to Browse the Driver Save Folder
         /// </summary>
-        public ICommand BrowseCommand2
+        public ICommand BrowseDriverSavePathCommand
         {
             get
             {
-                if (_browseCommand2 == null)
+                if (_browseDriverSavePathCommand == null)
                 {
-                    _browseCommand2 = new CustomCommand(() => { this.DriverSavePath = this.CallOpenFolderDialog(this.DriverSavePath); }, true);
+                    _browseDriverSavePathCommand = new CustomCommand(() => { this.DriverSavePath = this.CallOpenFolderDialog(this.DriverSavePath); }, true);
                 }
-                return _browseCommand2;
+                return _browseDriverSavePathCommand;
             }
         }
         #endregion
@@ -187,30 +188,30 @@ namespace Calranex.Integration.DriverImportWizard.ViewModel
                 switch (columnName)
                 {
                     case "PackageSavePath":
-                        // After this case, errstring holds the message with the "for driver
-                        // package source" suffix, not the raw result from ValidateUncShare.
-                        errstring = Utilities.ValidateUncShare(this.PackageSavePath);
-                        if (!string.IsNullOrEmpty(errstring))
+                        // After this case, errPackageSavePath holds the message with the "for
+                        // driver package source" suffix, not the raw result from ValidateUncShare.
+                        errPackageSavePath = Utilities.ValidateUncShare(this.PackageSavePath);
+                        if (!string.IsNullOrEmpty(errPackageSavePath))
                         {
-                            validationResult = string.Format("{0} for driver package source", errstring);
+                            validationResult = string.Format("{0} for driver package source", errPackageSavePath);
                         }
                         else
                         {
                             validationResult = string.Empty;
                         }
-                        errstring = validationResult;
+                        errPackageSavePath = validationResult;
                         break;
                     case "DriverSavePath":
-                        errstring1 = Utilities.ValidateUncShare(this.DriverSavePath);
-                        if (!string.IsNullOrEmpty(errstring1))
+                        errDriverSavePath = Utilities.ValidateUncShare(this.DriverSavePath);
+                        if (!string.IsNullOrEmpty(errDriverSavePath))
                         {
-                            validationResult = string.Format("{0} for driver source", errstring1);
+                            validationResult = string.Format("{0} for driver source", errDriverSavePath);
                         }
                         else
                         {
                             validationResult = string.Empty;
                         }
-                        errstring1 = validationResult;
+                        errDriverSavePath = validationResult;
                         break;
                 }
 
@@ -231,12 +232,12 @@ namespace Calranex.Integration.DriverImportWizard.ViewModel
         /// <summary>
         /// Error information with the package save path
         /// </summary>
-        private string errstring;
+        private string errPackageSavePath;
 
         /// <summary>
         /// Error information with the driver save path
         /// </summary>
-        private string errstring1;
+        private string errDriverSavePath;
 
     }
 }

@@ -39,7 +39,7 @@ namespace Calranex.Integration.DriverImportWizard.ViewModel
         WqlConnectionManager wqlConnection;
         CcoImageDetails _driverZip;
         ICommand _downloadCredentialCommand;
-        string _filePathNet;
+        string _fileName;
         ICommand _browseCommand;
         string _DownloadPath;
         ICommand _DownloadPathCommand;
@@ -321,11 +321,10 @@ namespace Calranex.Integration.DriverImportWizard.ViewModel
             if (!NetworkShare)
             {
                 // Download mode checks the download folder, then the OS, then a chosen zip; the
-                // first failure is the message shown. errNetworkShare holds the result of the
-                // DownloadPath check.
-                if (!string.IsNullOrEmpty(errNetworkShare))
+                // first failure is the message shown.
+                if (!string.IsNullOrEmpty(errDownloadPath))
                 {
-                    ErrorMessage = errNetworkShare;
+                    ErrorMessage = errDownloadPath;
                 }
                 else if (!string.IsNullOrEmpty(errOSSelected))
                 {
@@ -352,11 +351,11 @@ namespace Calranex.Integration.DriverImportWizard.ViewModel
         {
             get
             {
-                return _filePathNet;
+                return _fileName;
             }
             set
             {
-                _filePathNet = value;
+                _fileName = value;
                 base.OnPropertyChanged("FileName");
             }
         }
@@ -528,7 +527,7 @@ namespace Calranex.Integration.DriverImportWizard.ViewModel
                             {
                                 this.validationResult = string.Empty;
                             }
-                            this.errNetworkShare = this.validationResult;
+                            this.errDownloadPath = this.validationResult;
                         }
                         else
                         {
@@ -546,7 +545,7 @@ namespace Calranex.Integration.DriverImportWizard.ViewModel
         /// Per-field copies of the results, because validationResult is shared and overwritten by
         /// each property check.
         /// </summary>
-        private string errNetworkShare;
+        private string errDownloadPath;
         private string errOSSelected;
         /// <summary>
         /// Gets the boot image version based on the OS choosen
@@ -566,7 +565,7 @@ namespace Calranex.Integration.DriverImportWizard.ViewModel
             else if (osSelected.Contains("2012 R2") || osSelected.Contains("2012R2"))
             {
                 // Check done by searching the keyword "2012 R2" or "2012R2"
-                bootVerion = Properties.Resources.ResourceEntry;
+                bootVerion = Properties.Resources.SaveZipViewModel_this__6_3_9600;
             }
             else
             {
