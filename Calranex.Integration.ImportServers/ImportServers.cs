@@ -36,8 +36,8 @@ namespace Calranex.Integration.ImportServers
             // The config file is found relative to the console executable, one folder up and then
             // under XmlStorage\Extensions. The logger must be set up from it before the banner
             // lines below are logged.
-            string executablePath = System.IO.Path.Combine(new System.IO.FileInfo(System.Windows.Forms.Application.ExecutablePath).DirectoryName, "..", "XmlStorage", "Extensions", "Calranex", "IMC", "Calranex.Integration.ImportServers.dll.config");
-            CIMCApplicationLogger.IntializeLogger(executablePath);
+            string configurationFilePath = System.IO.Path.Combine(new System.IO.FileInfo(System.Windows.Forms.Application.ExecutablePath).DirectoryName, "..", "XmlStorage", "Extensions", "Calranex", "IMC", "Calranex.Integration.ImportServers.dll.config");
+            CIMCApplicationLogger.IntializeLogger(configurationFilePath);
 
             CIMCApplicationLogger.Instance.LogInfo("#############################################");
             CIMCApplicationLogger.Instance.LogInfo("    Starting the Import Servers Wizard");
@@ -67,10 +67,10 @@ namespace Calranex.Integration.ImportServers
                 // Index 3 is the import progress page, fixed by the page order in
                 // ImportServersViewModel. If wizVM was never created, this throws and the catch
                 // below still shows the prompt.
-                ImportProgressViewModel importProcessVM = (ImportProgressViewModel)wizVM.Pages[3].ViewModel;
+                ImportProgressViewModel importProgressVM = (ImportProgressViewModel)wizVM.Pages[3].ViewModel;
                 // The comparison ignores case. Any other progress value, including null, means the
                 // import is unfinished, so the user is asked before the wizard closes.
-                if (string.Compare(importProcessVM.ImportProgress, "Complete", true) != 0)
+                if (string.Compare(importProgressVM.ImportProgress, "Complete", true) != 0)
                 {
                     if (System.Windows.MessageBox.Show(Properties.Resources.AreYouSureWantToExit,
                         Properties.Resources.WizardTitle, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)

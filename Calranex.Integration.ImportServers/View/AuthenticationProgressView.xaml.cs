@@ -38,7 +38,7 @@ namespace Calranex.Integration.ImportServers.View
                 {
                     // The direction stored on the column picks the next order. The first click
                     // sorts ascending and each further click flips it.
-                    if (e.Column.SortDirection == System.ComponentModel.ListSortDirection.Ascending && e.Column.SortDirection != null)
+                    if (e.Column.SortDirection == System.ComponentModel.ListSortDirection.Ascending)
                     {
                         dataGridDataView.Sort = "Tag desc";
                         e.Column.SortDirection = System.ComponentModel.ListSortDirection.Descending;
@@ -53,7 +53,7 @@ namespace Calranex.Integration.ImportServers.View
                 //if column header string is equal to "Status" then the data grid is sorted by status
                 else if (e.Column.Header.ToString() == "Status")
                 {
-                    if (e.Column.SortDirection == System.ComponentModel.ListSortDirection.Ascending && e.Column.SortDirection != null)
+                    if (e.Column.SortDirection == System.ComponentModel.ListSortDirection.Ascending)
                     {
                         // "status" resolves to the Status column because DataTable column names
                         // match without regard to case.
@@ -70,7 +70,7 @@ namespace Calranex.Integration.ImportServers.View
                 //if column header string is equal to "Status Message" then the data grid is sorted by status message
                 else if (e.Column.Header.ToString() == "Status Message")
                 {
-                    if (e.Column.SortDirection == System.ComponentModel.ListSortDirection.Ascending && e.Column.SortDirection != null)
+                    if (e.Column.SortDirection == System.ComponentModel.ListSortDirection.Ascending)
                     {
                         dataGridDataView.Sort = "StatusMessage desc";
                         e.Column.SortDirection = System.ComponentModel.ListSortDirection.Descending;

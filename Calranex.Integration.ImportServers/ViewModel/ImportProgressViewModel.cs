@@ -19,7 +19,7 @@ namespace Calranex.Integration.ImportServers.ViewModel
         #region Declarations
 
         private ManualResetEvent[] _doneEvents;
-        private int authCompletedCount;
+        private int importCompletedCount;
         private DataTable _serverInformationTable;
         #endregion
 
@@ -62,9 +62,9 @@ namespace Calranex.Integration.ImportServers.ViewModel
                 if (_serverInformationTable == null)
                 {
                     _serverInformationTable = new DataTable();
-                    DataColumn ipAddress = new DataColumn("SerialNumber");
-                    _serverInformationTable.Columns.Add(ipAddress);
-                    _serverInformationTable.PrimaryKey = new DataColumn[] { ipAddress };
+                    DataColumn serialNumber = new DataColumn("SerialNumber");
+                    _serverInformationTable.Columns.Add(serialNumber);
+                    _serverInformationTable.PrimaryKey = new DataColumn[] { serialNumber };
 
                     _serverInformationTable.Columns.Add("IPAddress");
                     _serverInformationTable.Columns.Add("Status");
@@ -155,16 +155,16 @@ namespace Calranex.Integration.ImportServers.ViewModel
             // The percentage uses integer division: 3 of 8 imports gives 300 / 8 = 37.
             lock (lockObj)
             {
-                //increment authentication completed count
-                this.authCompletedCount++;
+                //increment import completed count
+                this.importCompletedCount++;
 
-                //updates the progress bar with the Authentication Completed count
-                this.ProgressBarCurrentValue = authCompletedCount;
-                //calculate the current authentication Progress
-                int currentProgress = (authCompletedCount * 100) / ProgressBarMaxValue;
-                //update the status message along with the current authentication completed count
-                ImportStatusMessage = string.Format(Resources.ImportingX0OfX1Servers, authCompletedCount, ProgressBarMaxValue);
-                //update the current authentication process
+                //updates the progress bar with the import completed count
+                this.ProgressBarCurrentValue = importCompletedCount;
+                //calculate the current import progress
+                int currentProgress = (importCompletedCount * 100) / ProgressBarMaxValue;
+                //update the status message along with the current import completed count
+                ImportStatusMessage = string.Format(Resources.ImportingX0OfX1Servers, importCompletedCount, ProgressBarMaxValue);
+                //update the current import progress
                 this.ImportProgress = string.Format(Resources.ProcessingX0, currentProgress);
 
                 // Auto-properties raise no change notifications, so each update is announced here.
@@ -189,7 +189,7 @@ namespace Calranex.Integration.ImportServers.ViewModel
                 }
 
                 //assigns complete to the authentication progress
-                if (authCompletedCount == ProgressBarMaxValue)
+                if (importCompletedCount == ProgressBarMaxValue)
                 {
                     // Unlike the authentication step, no completion event is raised here; only the
                     // progress text changes, and its change is announced.

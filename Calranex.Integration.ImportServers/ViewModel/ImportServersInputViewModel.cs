@@ -549,7 +549,7 @@ namespace Calranex.Integration.ImportServers.ViewModel
                         errUserName = validationResult;
                         break;
                     case "Password":
-                        if (String.IsNullOrEmpty(Password) || (String.IsNullOrEmpty(Password)))
+                        if (String.IsNullOrEmpty(Password))
                         {
                             validationResult = Resources.PleaseEnterAValidCIMCPassword;
                         }
@@ -582,8 +582,8 @@ namespace Calranex.Integration.ImportServers.ViewModel
                         {
                             // Leading zeros are removed before the pattern check, so "0080" is
                             // checked as "80".
-                            bool IsValid = Regex.IsMatch(Port.TrimStart(new char[] { '0' }), Resources.RegExPortNumber);
-                            validationResult = IsValid ? string.Empty : Resources.PortRangeError;
+                            validationResult = Regex.IsMatch(Port.TrimStart(new char[] { '0' }), Resources.RegExPortNumber)
+                                ? string.Empty : Resources.PortRangeError;
                         }
                         else
                         {

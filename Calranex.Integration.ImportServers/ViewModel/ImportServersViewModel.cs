@@ -241,12 +241,12 @@ namespace Calranex.Integration.ImportServers.ViewModel
             // All entries are assumed to carry the same credentials, so only the first is
             // examined. First() throws if the list is empty.
             CIMCCredentials cimcCred = (CIMCCredentials)ipAddressList.Values.First();
-            CIMCCredentials currentCicmCreds = authProgressVM.CimcCredentials;
+            CIMCCredentials currentCimcCreds = authProgressVM.CimcCredentials;
 
-            if (currentCicmCreds != null && cimcCred.IsSecure == currentCicmCreds.IsSecure && string.Compare(cimcCred.Password, currentCicmCreds.Password, false) == 0 && string.Compare(cimcCred.Port, currentCicmCreds.Port, false) == 0 && string.Compare(cimcCred.UserName, currentCicmCreds.UserName, false) == 0)
+            if (currentCimcCreds != null && cimcCred.IsSecure == currentCimcCreds.IsSecure && string.Compare(cimcCred.Password, currentCimcCreds.Password, false) == 0 && string.Compare(cimcCred.Port, currentCimcCreds.Port, false) == 0 && string.Compare(cimcCred.UserName, currentCimcCreds.UserName, false) == 0)
             {
                 // ToList copies the addresses first, so rows can be deleted while looping.
-                IEnumerable<string> removeList = dtTable.Rows.Cast<DataRow>().Select(row => (string)row["IPAddress"].ToString()).Where(ipAddress => !ipAddressList.ContainsKey(ipAddress)).ToList();
+                IEnumerable<string> removeList = dtTable.Rows.Cast<DataRow>().Select(row => row["IPAddress"].ToString()).Where(ipAddress => !ipAddressList.ContainsKey(ipAddress)).ToList();
 
                 foreach (string ipAddres in removeList)
                 {
