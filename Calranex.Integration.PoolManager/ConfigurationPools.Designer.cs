@@ -30,7 +30,7 @@ namespace Calranex.Integration.PoolManager
         {
             this.pictureBox1 = new System.Windows.Forms.PictureBox();
             this.elementHost1 = new System.Windows.Forms.Integration.ElementHost();
-            this.profilesManagerView1 = new Calranex.Integration.PoolManager.View.ConfigurationPoolManagerView();
+            this.configurationPoolManagerView1 = new Calranex.Integration.PoolManager.View.ConfigurationPoolManagerView();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).BeginInit();
             this.SuspendLayout();
             //
@@ -51,7 +51,7 @@ namespace Calranex.Integration.PoolManager
             this.elementHost1.Size = new System.Drawing.Size(641, 451);
             this.elementHost1.TabIndex = 0;
             this.elementHost1.Text = "elementHost1";
-            this.elementHost1.Child = this.profilesManagerView1;
+            this.elementHost1.Child = this.configurationPoolManagerView1;
             //
             // ConfigurationPools
             //
@@ -74,7 +74,7 @@ namespace Calranex.Integration.PoolManager
 
         private System.Windows.Forms.Integration.ElementHost elementHost1;
         private System.Windows.Forms.PictureBox pictureBox1;
-        private Calranex.Integration.PoolManager.View.ConfigurationPoolManagerView profilesManagerView1;
+        private Calranex.Integration.PoolManager.View.ConfigurationPoolManagerView configurationPoolManagerView1;
 
     }
 }

@@ -40,7 +40,7 @@ namespace Calranex.Integration.PoolManager
         private void SetDataContext()
         {
             ConfigurationPoolManagerViewModel dataContext = new ConfigurationPoolManagerViewModel();
-            this.profilesManagerView1.DataContext = dataContext;
+            this.configurationPoolManagerView1.DataContext = dataContext;
             // The view model's Close command closes this form, so it also passes through the
             // FormClosing confirmation below.
             dataContext.CloseButtonHandler += this.Close;

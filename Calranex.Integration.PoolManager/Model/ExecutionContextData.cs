@@ -30,8 +30,8 @@ namespace Calranex.Integration.PoolManager.Model
 
         private ExecutionContextData()
         {
-            string executionPath = "C:\\Program Files (x86)\\Microsoft Configuration Manager\\AdminConsole\\XmlStorage\\Extensions\\Calranex\\Calranex.Integration.ServerConfigurationUtility.config";
-            CIMCApplicationLogger.IntializeLogger(executionPath);
+            string configurationFilePath = "C:\\Program Files (x86)\\Microsoft Configuration Manager\\AdminConsole\\XmlStorage\\Extensions\\Calranex\\Calranex.Integration.ServerConfigurationUtility.config";
+            CIMCApplicationLogger.IntializeLogger(configurationFilePath);
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace Calranex.Integration.PoolManager.ViewModel
         public ObservableCollection<CalranexConfigurationPool> ConfigurationPools { get; set; }
         public CalranexConfigurationPool SelectedPool { get; set; }
         public string ServerId { get; set; }
-        Dictionary<String, ConfigurationPoolType> _profileTypeList;
+        Dictionary<String, ConfigurationPoolType> _poolTypeList;
 
         /// <summary>
         /// Any index of 0 or more enables Edit and Delete, and the initial -1 means no selection.
@@ -111,7 +111,7 @@ namespace Calranex.Integration.PoolManager.ViewModel
             get
             {
                 if (_editPool == null)
-                    _editPool = new CustomCommand(() => { this.EditConfigProfile(); });
+                    _editPool = new CustomCommand(() => { this.EditConfigurationPool(); });
                 return _editPool;
             }
         }
@@ -120,7 +120,7 @@ namespace Calranex.Integration.PoolManager.ViewModel
             get
             {
                 if (_newPool == null)
-                    _newPool = new CustomCommand(() => { this.CreateNewProfile(); });
+                    _newPool = new CustomCommand(() => { this.CreateConfigurationPool(); });
                 return _newPool;
             }
         }
@@ -130,7 +130,7 @@ namespace Calranex.Integration.PoolManager.ViewModel
             get
             {
                 if (_deletePool == null)
-                    _deletePool = new CustomCommand(() => { this.DeleteConfigProfile(); });
+                    _deletePool = new CustomCommand(() => { this.DeleteConfigurationPool(); });
                 return _deletePool;
             }
         }
@@ -139,7 +139,7 @@ namespace Calranex.Integration.PoolManager.ViewModel
         /// The database delete runs first. The pool leaves the list only when the wrapper reports
         /// success, and a failure leaves the list unchanged and shows an error.
         /// </summary>
-        void DeleteConfigProfile()
+        void DeleteConfigurationPool()
         {
             if (SelectedPoolIndex >= 0)
             {
@@ -162,47 +162,47 @@ namespace Calranex.Integration.PoolManager.ViewModel
         /// Keys are the display names offered in the creation dialog, and values are the pool types
         /// it returns. The dictionary is built once and reused.
         /// </summary>
-        Dictionary<string, ConfigurationPoolType> ProfileTypeList
+        Dictionary<string, ConfigurationPoolType> PoolTypeList
         {
             get
             {
-                if (_profileTypeList == null)
+                if (_poolTypeList == null)
                 {
-                    _profileTypeList = new Dictionary<string, ConfigurationPoolType>();
-                    _profileTypeList.Add("IP Pool", ConfigurationPoolType.IpPool);
-                    _profileTypeList.Add("MAC Pool", ConfigurationPoolType.MacPool);
-                    _profileTypeList.Add("World Wide Node Name (WWNN) Pool", ConfigurationPoolType.WwnnPool);
-                    _profileTypeList.Add("World Wide Port Name (WWPN) Pool", ConfigurationPoolType.WwpnPool);
+                    _poolTypeList = new Dictionary<string, ConfigurationPoolType>();
+                    _poolTypeList.Add("IP Pool", ConfigurationPoolType.IpPool);
+                    _poolTypeList.Add("MAC Pool", ConfigurationPoolType.MacPool);
+                    _poolTypeList.Add("World Wide Node Name (WWNN) Pool", ConfigurationPoolType.WwnnPool);
+                    _poolTypeList.Add("World Wide Port Name (WWPN) Pool", ConfigurationPoolType.WwpnPool);
                 }
-                return _profileTypeList;
+                return _poolTypeList;
             }
         }
 
-        void CreateNewProfile()
+        void CreateConfigurationPool()
         {
-            var createNewProfileWindow = new CreateNewPool(ProfileTypeList);
+            var createNewPoolWindow = new CreateNewPool(PoolTypeList);
             // If the dialog is cancelled or returns None, nothing is added. Otherwise the new pool
             // joins the list before its editor opens, so "New Pool" is among the same-type names
             // passed to that editor.
-            if (createNewProfileWindow.ShowDialog() == true)
+            if (createNewPoolWindow.ShowDialog() == true)
             {
-                ConfigurationPoolType configProfileType = createNewProfileWindow.SelectedPoolType;
-                if (configProfileType == ConfigurationPoolType.None)
+                ConfigurationPoolType poolType = createNewPoolWindow.SelectedPoolType;
+                if (poolType == ConfigurationPoolType.None)
                 {
                     MessageBox.Show("Select a valid Pool type to create", Properties.Resources.CalranexUCSPoolsManagerHeader, MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
-                CalranexConfigurationPool newProfile = new CalranexConfigurationPool()
+                CalranexConfigurationPool newPool = new CalranexConfigurationPool()
                 {
-                    PoolType = configProfileType,
+                    PoolType = poolType,
                     EditPool = this.EditPool,
                     DeletePool = this.DeletePool,
                     PoolData = string.Empty,
                     ExtraData = string.Empty,
                     Name = "New Pool"
                 };
-                this.ConfigurationPools.Add(newProfile);
-                LaunchConfigurationEditor(newProfile);
+                this.ConfigurationPools.Add(newPool);
+                LaunchConfigurationEditor(newPool);
             }
         }
         /// <summary>
@@ -257,7 +257,7 @@ namespace Calranex.Integration.PoolManager.ViewModel
                 this.ConfigurationPools.Remove(pool);
             }
         }
-        void EditConfigProfile()
+        void EditConfigurationPool()
         {
             // Edit does nothing when no row is selected.
             if (SelectedPoolIndex >= 0)
