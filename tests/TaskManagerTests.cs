@@ -80,7 +80,7 @@ namespace Calranex.Tests
         public void ACategoryShowsTheTasksOfItsStatus()
         {
             TaskManagerViewModel taskManager = Load();
-            MethodInfo filter = typeof(TaskManagerViewModel).GetMethod("CustomerFilter", BindingFlags.NonPublic | BindingFlags.Instance);
+            MethodInfo filter = typeof(TaskManagerViewModel).GetMethod("TaskFilter", BindingFlags.NonPublic | BindingFlags.Instance);
             Func<int[]> shown = () => taskManager.TaskList.Where(task => (bool)filter.Invoke(taskManager, new object[] { task })).Select(task => task.TaskId).ToArray();
 
             var categories = taskManager.TaskCategories.ToDictionary(category => category.Name);

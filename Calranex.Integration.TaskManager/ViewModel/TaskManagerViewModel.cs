@@ -243,9 +243,9 @@ namespace Calranex.Integration.TaskManager.ViewModel
             get
             {
                 // Every read builds a new list of new category objects, none of them selected.
-                List<TaskCategory> TaskCategories = new List<TaskCategory>();
+                List<TaskCategory> taskCategories = new List<TaskCategory>();
 
-                TaskCategories.Add(new TaskCategory
+                taskCategories.Add(new TaskCategory
                 {                    
                     Name = "In Progress",
                     TaskType = TaskStatus.InProgress,
@@ -253,7 +253,7 @@ namespace Calranex.Integration.TaskManager.ViewModel
                     ShowTasksHandler = ShowTasks
                 });
 
-                TaskCategories.Add(new TaskCategory
+                taskCategories.Add(new TaskCategory
                 {
                     Name = "Completed",
                     TaskType = TaskStatus.Completed,
@@ -261,7 +261,7 @@ namespace Calranex.Integration.TaskManager.ViewModel
                     ShowTasksHandler = ShowTasks
                 });
 
-                TaskCategories.Add(new TaskCategory
+                taskCategories.Add(new TaskCategory
                 {
                     Name = "Failed",
                     TaskType = TaskStatus.Error,
@@ -269,7 +269,7 @@ namespace Calranex.Integration.TaskManager.ViewModel
                     ShowTasksHandler = ShowTasks
                 });
 
-                return TaskCategories;
+                return taskCategories;
             }
         }
 
@@ -299,7 +299,7 @@ namespace Calranex.Integration.TaskManager.ViewModel
             {
                 _filterString = value;
                 OnPropertyChanged("FilterString");
-                // This re-runs CustomerFilter over the current view. Before the first load
+                // This re-runs TaskFilter over the current view. Before the first load
                 // finishes there is no view to refresh.
                 if(_tasksView != null)
                     _tasksView.Refresh();
@@ -336,7 +336,7 @@ namespace Calranex.Integration.TaskManager.ViewModel
 
         #region Commands
         private ICommand _launchKVMConsoleCommand;
-        private ICommand _lauchCIMCWebGUICommand;
+        private ICommand _launchCIMCWebGUICommand;
         private ICommand _closeCommand;
         private ICommand _deleteTaskCommand;
         
@@ -362,9 +362,9 @@ namespace Calranex.Integration.TaskManager.ViewModel
         {
             get
             {
-                if (_lauchCIMCWebGUICommand == null)
-                    _lauchCIMCWebGUICommand = new CustomCommand(() => LaunchCIMCWebGUI(), true);
-                return _lauchCIMCWebGUICommand;
+                if (_launchCIMCWebGUICommand == null)
+                    _launchCIMCWebGUICommand = new CustomCommand(() => LaunchCIMCWebGUI(), true);
+                return _launchCIMCWebGUICommand;
             }
         }
 
@@ -421,7 +421,7 @@ namespace Calranex.Integration.TaskManager.ViewModel
                 _uiContext.Send(delegate
                 {
                     Tasks = CollectionViewSource.GetDefaultView(TaskList);
-                    Tasks.Filter = new Predicate<object>(CustomerFilter);
+                    Tasks.Filter = new Predicate<object>(TaskFilter);
                 }, null);
             }
             catch(Exception ex)
@@ -481,7 +481,7 @@ namespace Calranex.Integration.TaskManager.ViewModel
             OnPropertyChanged("EnableDeleteTask");
         }
 
-        private bool CustomerFilter(object item)
+        private bool TaskFilter(object item)
         {
             // "All Tasks" lets every item through. Any other filter is an enum name matched
             // against the task's status text as a substring, so "Error" matches any status
@@ -532,13 +532,13 @@ namespace Calranex.Integration.TaskManager.ViewModel
 
         void CreateLaunchKVMThread()
         {
-            Thread t1 = new Thread(LaunchKVM);
+            Thread launchThread = new Thread(LaunchKVM);
             // As a background thread, the launch keeps the UI responsive and does not keep the
             // process alive on exit.
-            t1.IsBackground = true;
+            launchThread.IsBackground = true;
             // The server selected at the click is handed to the thread, since the selection may
             // change before the thread reads it.
-            t1.Start(SelectedServer);
+            launchThread.Start(SelectedServer);
         }
 
 
@@ -571,9 +571,9 @@ namespace Calranex.Integration.TaskManager.ViewModel
             }
 
             // Get the IP addres and Port details.
-            bool isSecure = !SelectedServer.Credentials.IsSecure;
-            string cimcUrl = String.Format("{0}://{1}{2}", isSecure == true ? "http" : "https", SelectedServer.IPAddress,
-               (isSecure && SelectedServer.Credentials.Port.Equals("80")) || (!isSecure && SelectedServer.Credentials.Port.Equals("443"))
+            bool isHttp = !SelectedServer.Credentials.IsSecure;
+            string cimcUrl = String.Format("{0}://{1}{2}", isHttp ? "http" : "https", SelectedServer.IPAddress,
+               (isHttp && SelectedServer.Credentials.Port.Equals("80")) || (!isHttp && SelectedServer.Credentials.Port.Equals("443"))
                ? "" : ":" + SelectedServer.Credentials.Port);
 
             returnMessage = Calranex.Integration.Common.Utilities.LaunchCIMCWebUI(SelectedServer.SerialTag, cimcUrl);
