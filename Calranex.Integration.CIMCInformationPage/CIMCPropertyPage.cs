@@ -38,7 +38,7 @@ namespace Calranex.Integration.CIMCInformationPage
             get
             {
                 if(null!=connection)
-                    return ((ConnectionManagerBase)connection).NamedValueDictionary["ConnectedSiteCode"].ToString();
+                    return connection.NamedValueDictionary["ConnectedSiteCode"].ToString();
                 // With no connection the site code falls back to empty, and Encrypt and Decrypt
                 // still receive it.
                 return String.Empty;
@@ -238,7 +238,7 @@ namespace Calranex.Integration.CIMCInformationPage
         private void ValidateUserName()
         {
             // The typed name must equal the stored UserName exactly, with case counted.
-            string Username = (string)cimcPropertyList["UserName"];
+            string storedUsername = cimcPropertyList["UserName"];
 
             //Don't allow the user to manipulate empty username
             if (String.IsNullOrWhiteSpace(TxtBoxUsername.Text))
@@ -249,7 +249,7 @@ namespace Calranex.Integration.CIMCInformationPage
                 // user-name error and leaves the password error alone.
                 errorProvider1.Clear();
                 //If the username typed by the user is NOT EMPTY and no match with username in record set error
-                if (!String.IsNullOrWhiteSpace(TxtBoxUsername.Text) && 0 == string.Compare(TxtBoxUsername.Text,Username,false))
+                if (!String.IsNullOrWhiteSpace(TxtBoxUsername.Text) && 0 == string.Compare(TxtBoxUsername.Text,storedUsername,false))
                     errorProvider1.Clear();
                 else
                     errorProvider1.SetError(TxtBoxUsername,"Invalid Username!");
@@ -264,7 +264,7 @@ namespace Calranex.Integration.CIMCInformationPage
         {
             //Decrypt the password from repository
             //Specify the Site code to Decrypt
-            string Password = Calranex.Integration.Common.Utilities.Decrypt((string)cimcPropertyList["Password"],SiteCode);
+            string storedPassword = Calranex.Integration.Common.Utilities.Decrypt(cimcPropertyList["Password"],SiteCode);
 
             // The stored password is decrypted again on every keystroke and compared
             // case-sensitively with the typed text.
@@ -274,7 +274,7 @@ namespace Calranex.Integration.CIMCInformationPage
             {
                 errorProvider2.Clear();
                 //If the password typed by the user is NOT EMPTY and no match with password in record set error
-                if (!String.IsNullOrWhiteSpace(TxtBoxPassword.Text) && 0 == string.Compare(TxtBoxPassword.Text,Password,false))
+                if (!String.IsNullOrWhiteSpace(TxtBoxPassword.Text) && 0 == string.Compare(TxtBoxPassword.Text,storedPassword,false))
                     errorProvider2.Clear();
                 else
                     errorProvider2.SetError(TxtBoxPassword,"Password does not match!");
